@@ -1,0 +1,15 @@
+using System.Runtime.Serialization;
+using PanaceaLib;
+
+namespace UserPlugins.Radio.Models
+{
+    [DataContract]
+    public class MoviePriority : ItemPriority
+    {
+        /// <summary>
+        /// This override serializes the item under the key "radioItem".
+        /// </summary>
+        [DataMember(Name = "radioItem")]
+        public override ServerItem Item { get; set; }
+    }
+}

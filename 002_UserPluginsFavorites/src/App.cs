@@ -1,0 +1,12 @@
+namespace UserPlugins.Favorites
+{
+    /// <summary>
+    /// Empty Application subclass; adds no startup handling or resources.
+    /// </summary>
+    public class App : System.Windows.Application
+    {
+        public App()
+        {
+        }
+    }
+}

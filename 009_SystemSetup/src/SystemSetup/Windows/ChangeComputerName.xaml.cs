@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Windows;
+using MahApps.Metro.Controls;
+using PanaceaLib;
+
+namespace SystemSetup.Windows
+{
+	public partial class ChangeComputerName : MetroWindow
+	{
+		public ChangeComputerName()
+		{
+			InitializeComponent();
+
+			txt.Text = Environment.MachineName;
+			txt.SelectAll();
+		}
+
+		private void Button2_Click(object sender, RoutedEventArgs e)
+		{
+			Close();
+		}
+
+		private async void Button_Click(object sender, RoutedEventArgs e)
+		{
+			try
+			{
+				// The file is overwritten with today's UTC date only if it already exists.
+				if (File.Exists(Common.Path() + "installdate.txt"))
+					File.WriteAllText(Common.Path() + "installdate.txt", DateTime.Now.ToUniversalTime().ToShortDateString());
+				var info = await PanaceaRegistry.GetServerInformation();
+				if (!string.IsNullOrEmpty(info.HospitalServer))
+				{
+					var uri = new Uri(new Uri(info.HospitalServer), "/api/" + Common.GetMacAddress() + "/test/0/set_terminal_name/");
+					var request1 = (HttpWebRequest)HttpWebRequest.Create(uri);
+					request1.Method = "POST";
+
+					request1.AllowAutoRedirect = false;
+					request1.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
+					request1.ContentType = "application/x-www-form-urlencoded";
+					using (StreamWriter sw = new StreamWriter(request1.GetRequestStream()))
+					{
+						sw.Write("name=" + txt.Text);
+						sw.Flush();
+					}
+					using (var response = await request1.GetResponseAsync())
+					{
+						using (var sr = new StreamReader(response.GetResponseStream()))
+						{
+							Console.WriteLine(sr.ReadToEnd());
+						}
+					}
+				}
+
+				// Renaming, the scripts and the restart are skipped under a debugger. The scripts
+				// run in this order, each awaited. A script that fails to start is skipped and the
+				// next one runs.
+				if (!System.Diagnostics.Debugger.IsAttached)
+				{
+					Common.SetMachineName(txt.Text);
+					RunScript("SecureGPO");
+					RunScript("freeze");
+
+					RunScript("restart");
+				}
+			}
+			catch (Exception exception)
+			{
+				MessageBox.Show(exception.Message);
+			}
+		}
+
+		private void RunScript(string name)
+		{
+			try
+			{
+				System.Diagnostics.Process.Start(Common.Path() + "Scripts/" + name + ".cmd").WaitForExit();
+			}
+			catch
+			{
+				//ignore
+			}
+		}
+	}
+}
