@@ -1,0 +1,65 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>The device stand-ins' files, in the test output folder, which is made the current directory.</summary>
+    internal static class Devices
+    {
+        static Devices()
+        {
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            Environment.SetEnvironmentVariable("DEVICE_STANDINS_DIR", AppDomain.CurrentDomain.BaseDirectory);
+        }
+
+        /// <summary>Writes a device file at once, so a poll never reads half of it.</summary>
+        public static void Write(string file, string text)
+        {
+            File.WriteAllText(file + ".test", text);
+            if (File.Exists(file))
+                File.Delete(file);
+            File.Move(file + ".test", file);
+        }
+
+        public static string Read(string file) => File.ReadAllText(file);
+
+        /// <summary>The byte of one port in the WinIo stand-in's file.</summary>
+        public static int Port(int port)
+        {
+            foreach (var line in File.ReadAllLines("winio.txt"))
+            {
+                var parts = line.Split(' ');
+                if (Convert.ToInt32(parts[0], 16) == port)
+                    return Convert.ToInt32(parts[1], 16);
+            }
+            return 0;
+        }
+
+        public static bool WaitFor(Func<bool> condition, int milliseconds = 3000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > milliseconds)
+                    return false;
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+
+        /// <summary>A socat pty pair linked as name and name.peer in the current directory.</summary>
+        public static Process Line(string name)
+        {
+            File.Delete(name);
+            File.Delete(name + ".peer");
+            var socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={name} pty,raw,echo=0,link={name}.peer") { UseShellExecute = false });
+            Assert.True(WaitFor(() => File.Exists(name) && File.Exists(name + ".peer")));
+            return socat;
+        }
+    }
+}
