@@ -21,9 +21,21 @@ namespace Tests
         public static void Write(string file, string text)
         {
             File.WriteAllText(file + ".test", text);
-            if (File.Exists(file))
-                File.Delete(file);
-            File.Move(file + ".test", file);
+            Assert.True(WaitFor(() =>
+            {
+                try
+                {
+                    if (File.Exists(file))
+                        File.Replace(file + ".test", file, null);
+                    else
+                        File.Move(file + ".test", file);
+                    return true;
+                }
+                catch (IOException)
+                {
+                    return false;
+                }
+            }));
         }
 
         public static string Read(string file) => File.ReadAllText(file);

@@ -13,6 +13,9 @@ namespace Tests
         public MelvorixHardwareTests()
         {
             Devices.Write("winio.txt", "223 00\n224 80\n");
+            // Two polls, so that a handset a former test left lifted is seen put back, and the
+            // phone's write that follows lands before this test's own.
+            System.Threading.Thread.Sleep(500);
         }
 
         [Fact]
@@ -109,6 +112,7 @@ namespace Tests
             {
                 Devices.Write("winio.txt", "223 02\n224 00\n");
                 Assert.True(Devices.WaitFor(() => { lock (events) return events.Contains("VolumeUp") && events.Contains("OffHook"); }));
+                Assert.True(Devices.WaitFor(() => HardwareControl.PstnHookState == HandsetStates.OffHook));
                 Devices.Write("winio.txt", "223 00\n224 a0\n");
                 Assert.True(Devices.WaitFor(() => { lock (events) return events.Contains("OnHook") && events.Contains("jack True False"); }));
                 // The analog phone follows the handset: back on hook sets the PSTN hook bit.

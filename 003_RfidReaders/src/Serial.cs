@@ -2,7 +2,7 @@ using System;
 using System.IO.Ports;
 
 using PanaceaLib.Hardware.Rfid;
-using PanaceaLib.Host;
+using PanaceaLib;
 
 namespace RfidReaders
 {

@@ -130,7 +130,7 @@ namespace Hardware
             switch (model)
             {
                 case "Arie1":
-                    Melvorix.Hardware.Properties.Settings.Default.CurrentTerminal = Terminals.Arie1;
+                    Melvorix.Hardware.Properties.Settings.Default.CurrentTerminal = Terminals.Arie;
                     InitCommonMelvorix();
                     break;
                 case "Arie2":
@@ -180,11 +180,11 @@ namespace Hardware
                 {
                     // States other than On and Off keep the previous value, but the event and
                     // audio rerouting still happen.
-                    if (e.CurrentState == HandsetStates.On)
+                    if (e.CurrentState == HandsetStates.OffHook)
                     {
                         _handsetState = HardwareStatus.On;
                     }
-                    else if (e.CurrentState == HandsetStates.Off)
+                    else if (e.CurrentState == HandsetStates.OnHook)
                     {
                         _handsetState = HardwareStatus.Off;
                     }
@@ -212,7 +212,7 @@ namespace Hardware
             {
                 if (Melvorix.Hardware.HardwareControl.HeadphoneAttached)
                 {
-                    if (Melvorix.Hardware.HardwareControl.HandsetHookState == HandsetStates.Off)
+                    if (Melvorix.Hardware.HardwareControl.HandsetHookState == HandsetStates.OnHook)
                     {
                         Melvorix.Hardware.HardwareControl.ExternalSpeakerState = PowerState.Off;
                         Melvorix.Hardware.HardwareControl.VoipHandsetState = PowerState.On;
@@ -227,7 +227,7 @@ namespace Hardware
                 }
                 else
                 {
-                    if (Melvorix.Hardware.HardwareControl.HandsetHookState == HandsetStates.Off)
+                    if (Melvorix.Hardware.HardwareControl.HandsetHookState == HandsetStates.OnHook)
                     {
                         if (!SpeakersDisabled)
                         {

@@ -1,7 +1,6 @@
 namespace Hardware
 {
     using PanaceaLib.Hardware;
-    using PanaceaLib.Host;
     using System;
     using System.IO;
     using System.Reflection;

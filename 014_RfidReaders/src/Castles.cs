@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using PanaceaLib;
 using PanaceaLib.Hardware.Rfid;
+using Melvorix.Hardware;
 using System.Threading;
 using System.Runtime.InteropServices;
 using System.Text;

@@ -1,6 +1,10 @@
 /* Stand-in for WinIo.dll (raw port I/O). Each one-byte port lives in the device file winio.txt,
    one line per port: "<port hex> <value hex>", e.g. "223 01". Reads re-read the file; writes rewrite it. */
 #include "devfile.h"
+#include <pthread.h>
+
+/* One lock for the process: every AppDomain and thread shares this file's read-modify-write. */
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
 #define MAX_PORTS 64
 static int ports[MAX_PORTS], values[MAX_PORTS], count;
@@ -21,15 +25,27 @@ void ShutdownWinIo(void) { }
 
 int GetPortVal(short port, int *value, unsigned char size)
 {
+    pthread_mutex_lock(&lock);
     load();
     *value = 0;
     for (int i = 0; i < count; i++)
         if (ports[i] == (unsigned short)port)
             *value = values[i] & 0xFF;
+    pthread_mutex_unlock(&lock);
     return 1;
 }
 
+static int write_port(short port, int value);
+
 int SetPortVal(short port, int value, unsigned char size)
+{
+    pthread_mutex_lock(&lock);
+    int done = write_port(port, value);
+    pthread_mutex_unlock(&lock);
+    return done;
+}
+
+static int write_port(short port, int value)
 {
     int i;
     load();
