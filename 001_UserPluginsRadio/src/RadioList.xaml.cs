@@ -13,7 +13,6 @@ using System.Windows.Media;
 using System.Xml.Linq;
 using PanaceaLib;
 using PanaceaLib.Controls;
-using PanaceaLib.Controls.Menu;
 using PanaceaLib.Multilinguality;
 using UserPlugins.Radio.Models;
 

@@ -1,13 +1,13 @@
 namespace UserPlugins.Games
 {
     using System;
+    using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Media.Animation;
     using UserPlugins.Games.Models;
     using PanaceaLib;
     using PanaceaLib.Controls;
-    using PanaceaLib.Data;
 
     /// <summary>
     /// Interaction logic for GamesList.xaml
@@ -29,6 +29,34 @@ namespace UserPlugins.Games
             : this()
         {
             this._page = page;
+            this.Loaded += async (s, e) =>
+            {
+                try
+                {
+                    lazy.CustomCategories = (await Host.HospitalServer.GetObject<GetGamesCategoriesResponse>("games/get_categories/")).Result.GamesCollection.GameCategories.Cast<ServerGroupItem>().ToList();
+                }
+                catch
+                {
+                    Host.ThemeManager.ShowPopup(new ErrorPopup());
+                }
+            };
+        }
+
+        /// <summary>
+        /// Lists the games of the chosen category, by their priority in it.
+        /// </summary>
+        private async void LazyLoadingTabControl_OnCategoryRequested(object sender, ServerGroupItem e)
+        {
+            try
+            {
+                var response = await Host.HospitalServer.GetObject<GamesResponse>("games/get_games/" + e.Id + "/");
+                var category = response.Result.GamesCollection.Categories.First(c => c.Id == e.Id);
+                lazy.SetItemsSource(new AsyncObservableCollection<ServerItem>(category.Games.OrderBy(g => g.Priority).Select(g => g.Game)), true);
+            }
+            catch
+            {
+                Host.ThemeManager.ShowPopup(new ErrorPopup());
+            }
         }
 
 

@@ -28,8 +28,9 @@ namespace UserPlugins.Games
         }
 
         /// <summary>
-        /// Only a Game whose GameType is exactly "Flash" opens. The comparison is ordinal and
-        /// case-sensitive, and every other item or type returns silently.
+        /// A Game whose GameType is exactly "Flash" opens in the web view, and one whose GameType is
+        /// "External" runs its Url as a local program in an ExternalGame page. The comparison is
+        /// ordinal and case-sensitive, and every other item or type returns silently.
         /// </summary>
         public void OpenItem(ServerItem item)
         {
@@ -56,6 +57,10 @@ namespace UserPlugins.Games
                     { "url", game.DataUrl.Url},
                     { "browsable", false},
                 });
+            }
+            else if (dataType == "External")
+            {
+                Host.ShowPage(new UserPlugins.Games.Controls.ExternalGame(game));
             }
 
         }

@@ -47,6 +47,7 @@ namespace UserPlugins.Games.Games.TicTacToe
 
         public void Call()
         {
+            ShowGame(this, null);
         }
         /// <summary>
         /// One string per board, and each entry renders one 3x3 grid through the ItemsControl
