@@ -1,0 +1,31 @@
+using System.Windows;
+using MahApps.Metro.Controls;
+using SystemSetup.ViewModels;
+
+namespace SystemSetup.Windows
+{
+	public partial class ChangeManagementServer : MetroWindow
+	{
+		private readonly GeneralInfoViewMoel _generalInfo;
+
+		public ChangeManagementServer(ref GeneralInfoViewMoel generalInfo)
+		{
+			InitializeComponent();
+
+			_generalInfo = generalInfo;
+			txt.Text = generalInfo.ManagementServer;
+			txt.SelectAll();
+		}
+
+		private void Button2_Click(object sender, RoutedEventArgs e)
+		{
+			Close();
+		}
+
+		private void Button_Click(object sender, RoutedEventArgs e)
+		{
+			_generalInfo.ManagementServer = txt.Text;
+			Close();
+		}
+	}
+}
