@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -9,7 +10,7 @@ using PanaceaLib.Interfaces;
 namespace PluginHost
 {
     // The host's part for the page plug-ins: creates them, puts them in Host.LoadedIPlugins, calls Init
-    // and Execute, and shows the main window with a button per plug-in that calls its Call.
+    // and Execute, and shows the main window with a button per page plug-in that calls its Call.
     internal static class Program
     {
         [STAThread]
@@ -28,11 +29,15 @@ namespace PluginHost
                 { "Games", new UserPlugins.Games.GamesPage() },
                 { "TicTacToe", new UserPlugins.Games.Games.TicTacToe.TicTacToe() },
                 { "Radio", new UserPlugins.Radio.RadioPage() },
+                { "WebBrowser", new UserPlugins.WebBrowser.WebBrowserPage() },
+                { "WebBrowserGeckoEngine", new WebBrowserGeckoEngine.GeckoEngine() },
             };
             var home = new WrapPanel();
             foreach (var plugin in plugins)
-            {
                 Host.LoadedIPlugins[plugin.Key] = plugin.Value;
+            // The engine plug-in has no page of its own.
+            foreach (var plugin in plugins.Where(p => !(p.Value is WebBrowserGeckoEngine.GeckoEngine)))
+            {
                 var button = new Button { Content = plugin.Key, Margin = new Thickness(10), Padding = new Thickness(20) };
                 button.Click += (s, e) => plugin.Value.Call();
                 home.Children.Add(button);
@@ -40,18 +45,22 @@ namespace PluginHost
             Host.HomePage = home;
             Host.Window.Title = "PluginHost";
             Host.Window.Content = home;
+            // Every plug-in's Init runs before any Execute, so handlers registered in Init (the Gecko
+            // engine's "gecko") are there when another plug-in's Execute raises them.
             Host.Window.Loaded += async (s, e) =>
             {
-                foreach (var plugin in plugins.Values)
+                foreach (var step in new Func<IPlugin, System.Threading.Tasks.Task>[] { p => p.Init(), p => p.Execute() })
                 {
-                    try
+                    foreach (var plugin in plugins.Values)
                     {
-                        await plugin.Init();
-                        await plugin.Execute();
-                    }
-                    catch (Exception ex)
-                    {
-                        Console.WriteLine("{0}: {1}", plugin.GetType().Name, ex.Message);
+                        try
+                        {
+                            await step(plugin);
+                        }
+                        catch (Exception ex)
+                        {
+                            Console.WriteLine("{0}: {1}", plugin.GetType().Name, ex.Message);
+                        }
                     }
                 }
             };

@@ -46,6 +46,22 @@ namespace PanaceaLib
         /// <summary>The page GoHome returns to.</summary>
         public static object HomePage { get; set; }
 
+        /// <summary>Raised before GoBack leaves the current page; a handler may cancel it.</summary>
+        public static event EventHandler<WebBrowser.Integration.BeforeNavigateEventArgs> Back;
+
+        public static object CurrentPage => Window.Content;
+
+        public static Logger Logger { get; } = new Logger();
+
+        /// <summary>The folder the plug-in's assembly was loaded from, ending with a separator.</summary>
+        public static string GetPluginDirectory(string plugin)
+        {
+            IPlugin loaded;
+            return LoadedIPlugins.TryGetValue(plugin, out loaded)
+                ? System.IO.Path.GetDirectoryName(loaded.GetType().Assembly.Location) + System.IO.Path.DirectorySeparatorChar
+                : Utils.Path();
+        }
+
         public static void ShowPage(object page, bool addToHistory = true)
         {
             if (addToHistory && Window.Content != null)
@@ -55,6 +71,10 @@ namespace PanaceaLib
 
         public static void GoBack()
         {
+            var args = new WebBrowser.Integration.BeforeNavigateEventArgs();
+            Back?.Invoke(null, args);
+            if (args.Cancel)
+                return;
             if (History.Count > 0)
                 Window.Content = History.Pop();
             else
@@ -142,14 +162,39 @@ namespace PanaceaLib
 
     public class ThemeManager
     {
-        public void Toast(string message)
+        public void Toast(string message, int milliseconds = 3000)
         {
             MessageBox.Show(message);
         }
 
-        public void ShowPopup(object popup)
+        /// <summary>Shows the popup until it closes itself (IPopupResult) or the person closes it.</summary>
+        public Task ShowPopup(object popup)
         {
-            new Window { Content = popup, SizeToContent = SizeToContent.WidthAndHeight, Owner = Host.Window }.ShowDialog();
+            var done = new TaskCompletionSource<bool>();
+            var window = new Window { Content = popup, SizeToContent = SizeToContent.WidthAndHeight, Owner = Host.Window };
+            var result = popup as IPopupResult;
+            if (result != null)
+                result.Close += (s, e) => window.Close();
+            window.Closed += (s, e) => done.TrySetResult(true);
+            window.Show();
+            return done.Task;
+        }
+
+        public void ShowKeyboard()
+        {
+            try
+            {
+                System.Diagnostics.Process.Start("osk.exe");
+            }
+            catch
+            {
+            }
+        }
+
+        public void HideKeyboard()
+        {
+            foreach (var keyboard in System.Diagnostics.Process.GetProcessesByName("osk"))
+                keyboard.Kill();
         }
     }
 

@@ -9,6 +9,11 @@ namespace PanaceaLib
         {
             Console.WriteLine("[debug] {0}: {1}{2}", sender, message, exception == null ? "" : " " + exception.Message);
         }
+
+        public void Error(object sender, string message)
+        {
+            Console.Error.WriteLine("[error] {0}: {1}", sender, message);
+        }
     }
 
     public static partial class Utils

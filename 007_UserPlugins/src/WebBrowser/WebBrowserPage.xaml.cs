@@ -10,7 +10,7 @@ using PanaceaLib;
 using PanaceaLib.Interfaces;
 using PanaceaLib.Multilinguality;
 using PanaceaLib.Services;
-using PanaceaLib.Utils;
+using static PanaceaLib.Utils;
 using PanaceaLib.WebBrowser.Integration;
 using UserPlugins.WebBrowser.Controls;
 using UserPlugins.WebBrowserCef.Models;
