@@ -40,16 +40,25 @@ namespace Tests
 
         public static string Read(string file) => File.ReadAllText(file);
 
-        /// <summary>The byte of one port in the WinIo stand-in's file.</summary>
-        public static int Port(int port)
+        /// <summary>
+        /// Sets ports of the WinIo stand-in ("port value" lines, in hex) through the stand-in itself, so
+        /// the board's own writes, which run in this process too, never overwrite them.
+        /// </summary>
+        public static void SetPorts(string lines)
         {
-            foreach (var line in File.ReadAllLines("winio.txt"))
+            foreach (var line in lines.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 var parts = line.Split(' ');
-                if (Convert.ToInt32(parts[0], 16) == port)
-                    return Convert.ToInt32(parts[1], 16);
+                Melvorix.Hardware.WinIoWrapper.SetPortVal(Convert.ToInt16(parts[0], 16), Convert.ToInt32(parts[1], 16), 1);
             }
-            return 0;
+        }
+
+        /// <summary>The byte of one port of the WinIo stand-in.</summary>
+        public static int Port(int port)
+        {
+            var value = 0;
+            Melvorix.Hardware.WinIoWrapper.GetPortVal((short)port, ref value, 1);
+            return value;
         }
 
         public static bool WaitFor(Func<bool> condition, int milliseconds = 3000)

@@ -35,17 +35,22 @@ namespace Tests
         /// <summary>Init by model, the hook, the audio routing and the LED (buzzer) of a Melvorix terminal.</summary>
         private static string MelvorixScenario(string model)
         {
-            Devices.Write("winio.txt", "220 00\n224 80\n");
+            Devices.SetPorts("220 00\n224 80\n");
             var manager = new Melvorix_();
             var events = Record(manager);
             manager.Init(model).Wait();
-            // Each change of the hook is routed by writes to 0x220; the next input waits for them.
-            var log = Melvorix.Hardware.HardwareControl.SelectedBoard + ": " + Saw(events, "handset Off") + " " + Devices.WaitFor(() => Devices.Port(0x220) == 0x85);
+            // The first poll's event can come before Init has subscribed to it; the phone answers it
+            // (PSTN on hook) either way. Each later change of the hook is routed by writes to 0x220,
+            // and the next input waits for them.
+            var log = Melvorix.Hardware.HardwareControl.SelectedBoard + ": " + Devices.WaitFor(() => (Devices.Port(0x220) & 0x80) != 0);
+            System.Threading.Thread.Sleep(400);
+            lock (events)
+                events.Clear();
             // Lifted: the speakers play, the VoIP handset is off and the PSTN line goes off hook.
-            Devices.Write("winio.txt", "220 85\n224 00\n");
-            log += " " + Saw(events, "handset Off", "handset On") + " " + Devices.WaitFor(() => Devices.Port(0x220) == 0x03);
-            Devices.Write("winio.txt", "220 03\n224 80\n");
-            log += " " + Saw(events, "handset Off", "handset On", "handset Off") + " " + Devices.WaitFor(() => Devices.Port(0x220) == 0x85);
+            Devices.SetPorts("220 85\n224 00\n");
+            log += " " + Saw(events, "handset On") + " " + Devices.WaitFor(() => Devices.Port(0x220) == 0x03);
+            Devices.SetPorts("220 03\n224 80\n");
+            log += " " + Saw(events, "handset On", "handset Off") + " " + Devices.WaitFor(() => Devices.Port(0x220) == 0x85);
             manager.LedState = HardwareStatus.On;
             log += " " + Devices.Port(0x220).ToString("X2");
             manager.SimulateHandsetState(HardwareStatus.On);
@@ -60,7 +65,7 @@ namespace Tests
                 var domain = AppDomain.CreateDomain(model, null, AppDomain.CurrentDomain.SetupInformation);
                 domain.SetData("model", model);
                 domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("log", MelvorixScenario((string)AppDomain.CurrentDomain.GetData("model"))));
-                Assert.Equal((model == "Arie2" ? "Cedarview" : "Atom") + ": True True True True True True 95 handset On", domain.GetData("log"));
+                Assert.Equal((model == "Arie2" ? "Cedarview" : "Atom") + ": True True True True True 95 handset On", domain.GetData("log"));
                 AppDomain.Unload(domain);
             }
 

@@ -12,7 +12,7 @@ namespace Tests
     {
         public MelvorixHardwareTests()
         {
-            Devices.Write("winio.txt", "223 00\n224 80\n");
+            Devices.SetPorts("223 00\n224 80\n");
             // Two polls, so that a handset a former test left lifted is seen put back, and the
             // phone's write that follows lands before this test's own.
             System.Threading.Thread.Sleep(500);
@@ -49,10 +49,10 @@ namespace Tests
         public void EachBoardMapsItsButtonsAndListsItsGpioTable()
         {
             var boards = new IHardwareControl[] { new Melvorix_ATOM_Board(), new Melvorix_Zivo2_Board(), new Melvorix_Arie2_Board(), new Melvorix_Luci_Board() };
-            Devices.Write("winio.txt", "223 24\n224 81\n");
+            Devices.SetPorts("223 24\n224 81\n");
             Assert.Equal(new[] { "Previous Play Power", "Phone TV Power", "Back PlayPause Power", "Unknown Unknown Power" },
                 boards.Select(b => string.Join(" ", b.PressedHardwareButtons)));
-            Devices.Write("winio.txt", "223 00\n224 80\n");
+            Devices.SetPorts("223 00\n224 80\n");
             Assert.All(boards, b => Assert.Null(b.PressedHardwareButtons));
 
             Assert.Equal(new[] { "PSTN_HOOK", "RESERVED", "RESERVED", "RESERVED" }, boards.Select(b => b.GetGPIOInfo()[0].id));
@@ -80,7 +80,7 @@ namespace Tests
             };
             foreach (var output in outputs)
             {
-                Devices.Write("winio.txt", "220 5a\n221 5a\n224 80\n");
+                Devices.SetPorts("220 5a\n221 5a\n224 80\n");
                 output.Item1(true);
                 Assert.Equal(0x5A | 1 << output.Item3, Devices.Port(output.Item2));
                 output.Item1(false);
@@ -88,7 +88,7 @@ namespace Tests
             }
             Assert.Throws<InvalidOperationException>(() => HardwareControl.BuzzerState = PowerStates.Unknown);
 
-            Devices.Write("winio.txt", "222 a7\n224 80\n");
+            Devices.SetPorts("222 a7\n224 80\n");
             HardwareControl.LcdBrightness = 20;
             Assert.Equal(0xAF, Devices.Port(0x222));
             HardwareControl.BuzzerTone = BuzzerTones.Warning;
@@ -110,10 +110,10 @@ namespace Tests
             HardwareControl.AudioJackSense += jack;
             try
             {
-                Devices.Write("winio.txt", "223 02\n224 00\n");
+                Devices.SetPorts("223 02\n224 00\n");
                 Assert.True(Devices.WaitFor(() => { lock (events) return events.Contains("VolumeUp") && events.Contains("OffHook"); }));
                 Assert.True(Devices.WaitFor(() => HardwareControl.PstnHookState == HandsetStates.OffHook));
-                Devices.Write("winio.txt", "223 00\n224 a0\n");
+                Devices.SetPorts("223 00\n224 a0\n");
                 Assert.True(Devices.WaitFor(() => { lock (events) return events.Contains("OnHook") && events.Contains("jack True False"); }));
                 // The analog phone follows the handset: back on hook sets the PSTN hook bit.
                 Assert.True(Devices.WaitFor(() => HardwareControl.AnalogPhone.PhoneOnHook == true && HardwareControl.PstnHookState == HandsetStates.OnHook));

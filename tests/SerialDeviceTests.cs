@@ -17,7 +17,7 @@ namespace Tests
 
         public SerialDeviceTests()
         {
-            Devices.Write("winio.txt", "224 80\n");
+            Devices.SetPorts("224 80\n");
             foreach (var name in new[] { "COM3", "COM6", "COM5" })
                 _lines.Add(Devices.Line(name));
         }
