@@ -1,5 +1,4 @@
 using System;
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms.Integration;
 using System.Windows.Media.Imaging;
@@ -18,20 +17,11 @@ namespace UserPlugins.WebBrowserGeckoEngine
     /// </summary>
     public class GeckoBrowserHost : Grid, IBrowserHost, IDisposable
     {
-        public static readonly DependencyProperty CanGoBackProperty = DependencyProperty.Register("CanGoBack", typeof(bool), typeof(GeckoBrowserHost), new PropertyMetadata(false));
-        public static readonly DependencyProperty CanGoForwardProperty = DependencyProperty.Register("CanGoForward", typeof(bool), typeof(GeckoBrowserHost), new PropertyMetadata(false));
-        public static readonly DependencyProperty UrlProperty = DependencyProperty.Register("Url", typeof(string), typeof(GeckoBrowserHost), new PropertyMetadata(null));
-        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(GeckoBrowserHost), new PropertyMetadata(null));
-        public static readonly DependencyProperty ThumbnailProperty = DependencyProperty.Register("Thumbnail", typeof(BitmapImage), typeof(GeckoBrowserHost), new PropertyMetadata(null));
-        public static readonly DependencyProperty IsNavigatingProperty = DependencyProperty.Register("IsNavigating", typeof(bool), typeof(GeckoBrowserHost), new PropertyMetadata(false));
-
         private readonly WindowsFormsHost _host = new WindowsFormsHost();
         private readonly GeckoWebBrowser _browser = new GeckoWebBrowser();
 
         public GeckoBrowserHost(string url = null)
         {
-            Title = "New Tab";
-            Url = url ?? "about:blank";
             _host.Child = _browser;
             Children.Add(_host);
             _browser.Navigating += (s, e) =>
@@ -43,9 +33,6 @@ namespace UserPlugins.WebBrowserGeckoEngine
             };
             _browser.Navigated += (s, e) =>
             {
-                Url = e.Uri.ToString();
-                CanGoBack = _browser.CanGoBack;
-                CanGoForward = _browser.CanGoForward;
                 UrlChanged?.Invoke(this, Url);
                 AskAboutUntrustedDomain(e.Uri);
             };
@@ -54,13 +41,12 @@ namespace UserPlugins.WebBrowserGeckoEngine
                 IsNavigating = false;
                 Navigated?.Invoke(this, e.Uri.ToString());
             };
-            _browser.DocumentTitleChanged += (s, e) => Title = _browser.DocumentTitle;
             _browser.CreateWindow += (s, e) =>
             {
                 e.Cancel = true;
                 NewWindow?.Invoke(this, e.Uri.ToString());
             };
-            _browser.Navigate(Url);
+            _browser.Navigate(url ?? "about:blank");
         }
 
         /// <summary>
@@ -77,41 +63,17 @@ namespace UserPlugins.WebBrowserGeckoEngine
                 GoBack();
         }
 
-        public bool CanGoBack
-        {
-            get { return (bool)GetValue(CanGoBackProperty); }
-            set { SetValue(CanGoBackProperty, value); }
-        }
+        public bool CanGoBack => _browser.CanGoBack;
 
-        public bool CanGoForward
-        {
-            get { return (bool)GetValue(CanGoForwardProperty); }
-            set { SetValue(CanGoForwardProperty, value); }
-        }
+        public bool CanGoForward => _browser.CanGoForward;
 
-        public string Url
-        {
-            get { return (string)GetValue(UrlProperty); }
-            set { SetValue(UrlProperty, value); }
-        }
+        public string Url => _browser.Url?.ToString();
 
-        public string Title
-        {
-            get { return (string)GetValue(TitleProperty); }
-            set { SetValue(TitleProperty, value); }
-        }
+        public string Title => _browser.DocumentTitle ?? "New Tab";
 
-        public BitmapImage Thumbnail
-        {
-            get { return (BitmapImage)GetValue(ThumbnailProperty); }
-            set { SetValue(ThumbnailProperty, value); }
-        }
+        public BitmapImage Thumbnail { get; private set; }
 
-        public bool IsNavigating
-        {
-            get { return (bool)GetValue(IsNavigatingProperty); }
-            set { SetValue(IsNavigatingProperty, value); }
-        }
+        public bool IsNavigating { get; private set; }
 
         public bool IsBusy => IsNavigating;
 

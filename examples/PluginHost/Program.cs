@@ -42,6 +42,9 @@ namespace PluginHost
                 button.Click += (s, e) => plugin.Value.Call();
                 home.Children.Add(button);
             }
+            var signOut = new Button { Content = "Sign out", Margin = new Thickness(10), Padding = new Thickness(20) };
+            signOut.Click += (s, e) => Host.Logout();
+            home.Children.Add(signOut);
             Host.HomePage = home;
             Host.Window.Title = "PluginHost";
             Host.Window.Content = home;

@@ -52,8 +52,6 @@ namespace DevExpress.Map
             var bounds = new CoordBounds(Math.Max(a.X1, b.X1), Math.Max(a.Y1, b.Y1), Math.Min(a.X2, b.X2), Math.Min(a.Y2, b.Y2));
             return bounds.IsEmpty ? Empty : bounds;
         }
-
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", X1, Y1, X2, Y2);
     }
 
     public struct MapSizeCore
@@ -83,14 +81,11 @@ namespace DevExpress.Map.Native
 {
     public abstract class CoordObjectFactory
     {
-        public abstract CoordPoint CreatePoint(double x, double y);
     }
 
     public class CartesianPointFactory : CoordObjectFactory
     {
         public static readonly CartesianPointFactory Instance = new CartesianPointFactory();
-
-        public override CoordPoint CreatePoint(double x, double y) => new CoordPoint(x, y);
     }
 
     /// <summary>The converter used while there is no map view: it names no CRS.</summary>
@@ -98,10 +93,7 @@ namespace DevExpress.Map.Native
     {
         public EmptyCoordinateConverterCore(CoordObjectFactory factory)
         {
-            Factory = factory;
         }
-
-        public CoordObjectFactory Factory { get; }
 
         public string CRSCode => string.Empty;
     }

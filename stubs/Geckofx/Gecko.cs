@@ -226,7 +226,7 @@ namespace Gecko
         public event EventHandler<GeckoNavigatingEventArgs> Navigating;
         public event EventHandler<GeckoNavigatedEventArgs> Navigated;
         public event EventHandler<GeckoDocumentCompletedEventArgs> DocumentCompleted;
-        public event EventHandler DocumentTitleChanged;
+        /// <summary>A page asks for a new window; this renderer runs no page scripts, so none does.</summary>
         public event EventHandler<GeckoCreateWindowEventArgs> CreateWindow;
 
         public Uri Url => _index >= 0 ? _history[_index] : null;
@@ -255,12 +255,6 @@ namespace Gecko
             Show();
         }
 
-        /// <summary>A page that opens another window asks for it here.</summary>
-        public void OpenWindow(string url)
-        {
-            CreateWindow?.Invoke(this, new GeckoCreateWindowEventArgs(new Uri(url)));
-        }
-
         public void GoBack()
         {
             if (!CanGoBack)
@@ -282,7 +276,6 @@ namespace Gecko
         private void Show()
         {
             Navigated?.Invoke(this, new GeckoNavigatedEventArgs(Url));
-            DocumentTitleChanged?.Invoke(this, EventArgs.Empty);
             DocumentCompleted?.Invoke(this, new GeckoDocumentCompletedEventArgs(Url));
         }
     }

@@ -52,9 +52,6 @@ namespace PanaceaLib
     {
         [DataMember(Name = "item")]
         public virtual ServerItem Item { get; set; }
-
-        [DataMember(Name = "priority")]
-        public int Priority { get; set; }
     }
 
     [DataContract]

@@ -18,8 +18,6 @@ namespace PanaceaLib.Implementations.ServerCommunication
         [DataMember(Name = "result")]
         public T Result { get; set; }
 
-        [DataMember(Name = "error")]
-        public string Error { get; set; }
     }
 
     public class ServerCommunicator

@@ -152,10 +152,7 @@ namespace PanaceaLib
     {
         public BackgroundColorAttribute(byte r, byte g, byte b)
         {
-            Color = System.Windows.Media.Color.FromRgb(r, g, b);
         }
-
-        public System.Windows.Media.Color Color { get; }
     }
 
     public static partial class Utils
