@@ -47,7 +47,7 @@ namespace PluginHost
             home.Children.Add(signOut);
             Host.HomePage = home;
             Host.Window.Title = "PluginHost";
-            Host.Window.Content = home;
+            Host.GoHome();
             // Every plug-in's Init runs before any Execute, so handlers registered in Init (the Gecko
             // engine's "gecko") are there when another plug-in's Execute raises them.
             Host.Window.Loaded += async (s, e) =>

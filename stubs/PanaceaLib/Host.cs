@@ -1,6 +1,6 @@
-// Stand-in for the host application's facade: pages shown in one main window, plug-ins by name,
-// handlers registered and raised by name, a plain sign-in by user id, and the purchase check,
-// which answers unpaid.
+// Stand-in for the host application's facade: pages shown in one main window under a Back button,
+// plug-ins by name, handlers registered and raised by name, a plain sign-in by user id, and the
+// purchase check, which answers unpaid.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -49,7 +49,7 @@ namespace PanaceaLib
         /// <summary>Raised before GoBack leaves the current page; a handler may cancel it.</summary>
         public static event EventHandler<WebBrowser.Integration.BeforeNavigateEventArgs> Back;
 
-        public static object CurrentPage => Window.Content;
+        public static object CurrentPage => Window.Page.Content;
 
         public static Logger Logger { get; } = new Logger();
 
@@ -64,9 +64,9 @@ namespace PanaceaLib
 
         public static void ShowPage(object page, bool addToHistory = true)
         {
-            if (addToHistory && Window.Content != null)
-                History.Push(Window.Content);
-            Window.Content = page;
+            if (addToHistory && Window.Page.Content != null)
+                History.Push(Window.Page.Content);
+            Window.Page.Content = page;
         }
 
         public static void GoBack()
@@ -76,7 +76,7 @@ namespace PanaceaLib
             if (args.Cancel)
                 return;
             if (History.Count > 0)
-                Window.Content = History.Pop();
+                Window.Page.Content = History.Pop();
             else
                 GoHome();
         }
@@ -84,7 +84,7 @@ namespace PanaceaLib
         public static void GoHome()
         {
             History.Clear();
-            Window.Content = HomePage;
+            Window.Page.Content = HomePage;
         }
 
         /// <summary>Asks for a user id; a person who gives one is signed in and onLogin runs.</summary>
@@ -146,6 +146,17 @@ namespace PanaceaLib
 
     public class HostWindow : Window
     {
+        /// <summary>Holds the current page, under a Back button that calls Host.GoBack.</summary>
+        public ContentControl Page { get; } = new ContentControl();
+
+        public HostWindow()
+        {
+            var back = new Button { Content = "Back" };
+            back.Click += (s, e) => Host.GoBack();
+            DockPanel.SetDock(back, Dock.Top);
+            Content = new DockPanel { Children = { back, Page } };
+        }
+
         public async Task DoWhileBusy(Func<Task> action)
         {
             Cursor = System.Windows.Input.Cursors.Wait;

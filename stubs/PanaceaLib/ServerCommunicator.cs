@@ -40,9 +40,14 @@ namespace PanaceaLib.Implementations.ServerCommunication
             }
         }
 
+        /// <summary>An absolute path or URL (C:\..., \\server\..., http://...) stays as it is; a server-relative
+        /// one ("media/x" or "/media/x") is resolved against the server.</summary>
         public string RelativeToAbsoluteFromServer(string url)
         {
-            return string.IsNullOrEmpty(url) ? url : new Uri(Address, url).ToString();
+            Uri absolute;
+            return string.IsNullOrEmpty(url) || (!url.StartsWith("/") && Uri.TryCreate(url, UriKind.Absolute, out absolute))
+                ? url
+                : new Uri(Address, url).ToString();
         }
 
         public Task<ServerResponse<object>> PopularNotify(string plugin, string type, string id)
