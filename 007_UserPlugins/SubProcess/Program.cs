@@ -82,17 +82,21 @@ namespace UserPlugins.WebBrowser.SubProcess
         public WebBrowserForm()
         {
             FormBorderStyle = FormBorderStyle.None;
-            ShowInTaskbar = false;
             Controls.Add(_browser);
             _browser.Navigating += (s, e) => e.Cancel = Program.Send("Navigating", e.Url.ToString());
+            // Frames navigate and complete too: only the top document is the page.
             _browser.Navigated += (s, e) =>
             {
+                if (e.Url != _browser.Url)
+                    return;
                 Program.Send("Navigated", e.Url.ToString());
                 Program.Send("UrlChanged", e.Url.ToString());
             };
             _browser.DocumentCompleted += (s, e) =>
             {
                 Program.Send("DocumentCompleted", e.Url.ToString());
+                if (e.Url != _browser.Url)
+                    return;
                 _browser.Document.Focusing += (o, a) =>
                 {
                     var element = _browser.Document.ActiveElement;
@@ -117,9 +121,6 @@ namespace UserPlugins.WebBrowser.SubProcess
             {
                 case "CanGoBack": return _browser.CanGoBack;
                 case "CanGoForward": return _browser.CanGoForward;
-                case "Url": return _browser.Url?.ToString();
-                case "Title": return _browser.DocumentTitle;
-                case "IsBusy": return _browser.IsBusy;
                 default: return null;
             }
         }

@@ -62,6 +62,9 @@ namespace UserPlugins.WebBrowserGeckoEngine
                 case ".json": return "application/json";
                 case ".svg": return "image/svg+xml";
                 case ".png": return "image/png";
+                case ".gif": return "image/gif";
+                case ".cur": return "image/x-icon";
+                case ".properties": return "text/plain";
                 default: return "application/octet-stream";
             }
         }

@@ -16,12 +16,9 @@ namespace UserPlugins.WebBrowser
         [DataMember(Name = "dataUrl")]
         public string DataUrl { get; set; }
 
-        public bool IsFavorite => Favorites?.Any(l => l.Id == Id) ?? false;
-
         public void AddToFavorites()
         {
             Favorites.Add(this);
-            OnPropertyChanged("IsFavorite");
         }
 
         public void RemoveFromFavorites()
@@ -29,7 +26,6 @@ namespace UserPlugins.WebBrowser
             // Removes only the first entry with a matching Id.
             if (Favorites.Any(l => l.Id == Id))
                 Favorites.Remove(Favorites.First(l => l.Id == Id));
-            OnPropertyChanged("IsFavorite");
         }
     }
 }
