@@ -24,7 +24,7 @@ namespace PanaceaLib
         /// <summary>Renames the computer; the new name holds after a restart.</summary>
         public static void SetMachineName(string name)
         {
-            Process.Start("wmic", $"computersystem where name=\"%COMPUTERNAME%\" call rename name=\"{name}\"").WaitForExit();
+            Process.Start("wmic", $"computersystem where name=\"{System.Environment.MachineName}\" call rename name=\"{name}\"").WaitForExit();
         }
     }
 
@@ -43,6 +43,16 @@ namespace PanaceaLib
                 HospitalServer = ConfigurationManager.AppSettings["HospitalServer"] ?? "http://localhost:8080/",
                 ManagementServer = ConfigurationManager.AppSettings["ManagementServer"] ?? "http://localhost:8081/"
             });
+        }
+
+        /// <summary>Keeps the management server in the program's config file, where the next start reads it.</summary>
+        public static void SetManagementServer(string address)
+        {
+            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            config.AppSettings.Settings.Remove("ManagementServer");
+            config.AppSettings.Settings.Add("ManagementServer", address);
+            config.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Windows;
 using MahApps.Metro.Controls;
+using PanaceaLib;
 using SystemSetup.ViewModels;
 
 namespace SystemSetup.Windows
@@ -25,6 +26,7 @@ namespace SystemSetup.Windows
 		private void Button_Click(object sender, RoutedEventArgs e)
 		{
 			_generalInfo.ManagementServer = txt.Text;
+			PanaceaRegistry.SetManagementServer(txt.Text);
 			Close();
 		}
 	}
