@@ -71,7 +71,7 @@ namespace DevExpress.Xpf.Map.Native
 
         public void BeginRequest(object userState)
         {
-            WebRequest?.Invoke(this, new MapWebRequestEventArgs(Uri));
+            WebRequest?.Invoke(this, new MapWebRequestEventArgs());
             _client.DownloadStringAsync(Uri, userState);
         }
 

@@ -41,8 +41,7 @@ namespace DevExpress.Map.Native
     public enum RequestResultCode
     {
         Success,
-        NotFound,
-        BadRequest
+        NotFound
     }
 
     public abstract class RequestResultBase
@@ -183,8 +182,6 @@ namespace DevExpress.Xpf.Map
     {
         public GeoPoint Location { get; set; }
         public string DisplayName { get; set; }
-        public string EntityType { get; set; }
-        public BingAddress Address { get; set; }
 
         public override string ToString() => DisplayName + " (" + Location + ")";
     }
@@ -228,11 +225,5 @@ namespace DevExpress.Xpf.Map
     /// <summary>Raised before a request is sent.</summary>
     public class MapWebRequestEventArgs : EventArgs
     {
-        public MapWebRequestEventArgs(Uri uri)
-        {
-            Uri = uri;
-        }
-
-        public Uri Uri { get; }
     }
 }

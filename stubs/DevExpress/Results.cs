@@ -16,28 +16,16 @@ namespace DevExpress.Map.Native
     public class BingLocationData
     {
         public string Name { get; set; }
-        public string EntityType { get; set; }
         public CoordinatesCore Point { get; set; }
-        public BingAddress Address { get; set; }
 
         internal static BingLocationData Read(XElement location)
         {
             if (location == null)
                 return null;
-            var address = location.Child("Address");
             return new BingLocationData
             {
                 Name = location.Text("Name"),
-                EntityType = location.Text("EntityType"),
-                Point = location.Child("Point").Coordinates(),
-                Address = address == null ? null : new BingAddress
-                {
-                    AddressLine = address.Text("AddressLine"),
-                    Locality = address.Text("Locality"),
-                    AdminDistrict = address.Text("AdminDistrict"),
-                    PostalCode = address.Text("PostalCode"),
-                    CountryRegion = address.Text("CountryRegion")
-                }
+                Point = location.Child("Point").Coordinates()
             };
         }
     }
@@ -161,8 +149,6 @@ namespace DevExpress.Utils.Serializing.Helpers
             return location == null ? null : new LocationInformation
             {
                 DisplayName = location.Name,
-                EntityType = location.EntityType,
-                Address = location.Address,
                 Location = location.Point == null ? null : ServiceUtils.ConvertToGeoPoint(location.Point)
             };
         }

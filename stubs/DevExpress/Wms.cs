@@ -17,14 +17,6 @@ namespace DevExpress.Map
 {
     public class CoordPoint
     {
-        public CoordPoint(double x, double y)
-        {
-            X = x;
-            Y = y;
-        }
-
-        public double X { get; }
-        public double Y { get; }
     }
 
     /// <summary>A box from (X1, Y1) to (X2, Y2), the smaller values first.</summary>
@@ -133,10 +125,10 @@ namespace DevExpress.Xpf.Map
     /// <summary>The map view the providers draw into: a plain holder of its zoom, centre and size.</summary>
     public class MapControl : IUnitConverter
     {
-        public static readonly CoordPoint DefaultCenterPoint = new CoordPoint(0, 0);
+        public static readonly CoordPoint DefaultCenterPoint = new CoordPoint();
 
-        public double ZoomLevel { get; set; } = 1;
-        public CoordPoint CenterPoint { get; set; } = DefaultCenterPoint;
+        public double ZoomLevel { get; } = 1;
+        public CoordPoint CenterPoint { get; } = DefaultCenterPoint;
         public Size ViewportInPixels { get; set; } = new Size(800, 600);
         public MapCoordinateSystem CoordinateSystem { get; } = new MapCoordinateSystem();
 
@@ -278,7 +270,11 @@ namespace DevExpress.Xpf.Map.Native
         public CoordBounds GetActualBoundingBox(string crsCode)
         {
             var layer = ActiveLayer ?? Layer;
-            return layer.Bounds.TryGetValue(crsCode ?? "", out var bounds) ? bounds : layer.GeoBounds;
+            if (layer.Bounds.TryGetValue(crsCode ?? "", out var bounds))
+                return bounds;
+            var geo = layer.GeoBounds;
+            // WMS 1.3.0 orders EPSG:4326 latitude first.
+            return Version == "1.3.0" && crsCode == "EPSG:4326" ? new CoordBounds(geo.Y1, geo.X1, geo.Y2, geo.X2) : geo;
         }
     }
 
