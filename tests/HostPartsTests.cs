@@ -91,6 +91,8 @@ namespace Tests
             onyx.SetLcdBacklight(HardwareStatus.Off);
             Assert.Equal("hook=0\nlcdbutton=1\nled=1\nbacklight=0\n", Devices.Read("be18x.txt"));
             onyx.Stop();
+            Devices.Write("be18x.txt", "hook=1\nlcdbutton=0\n");
+            Assert.False(Devices.WaitFor(() => { lock (events) return events.Count > 4; }, 1000));
         }
 
         [Fact]
@@ -98,7 +100,7 @@ namespace Tests
         {
             var readers = new Dictionary<RfidReaderBase, Tuple<string, string, string>>
             {
-                { new Castles(), Tuple.Create("castles.txt", "CASTLES EZ710=04A1B2\n", "CASTLES EZ710=\n") },
+                { new Castles(), Tuple.Create("castles.txt", "CASTLES EZ710=04A1B2\nOther=0102\n", "CASTLES EZ710=\nOther=0102\n") },
                 { new Rfideas(), Tuple.Create("pcprox.txt", "26 0A1B2C\n", "\n") },
             };
             foreach (var pair in readers)
@@ -135,9 +137,12 @@ namespace Tests
                     peer.Flush();
                     Assert.Equal(7, peer.Read(reply, 0, 7));
                     Assert.Equal("1B420A81C0A80D", Convert.ToHexString(reply));
-                    peer.Write(new byte[] { 0x1B, 0x42, 0x02, 0x01, 0x00, 0x60, 0x0D, 0x00 });
+                    peer.Write(new byte[] { 0x1B, 0x42, 0x02 });
                     peer.Flush();
-                    Assert.Equal(7, peer.Read(reply, 0, 7));
+                    System.Threading.Thread.Sleep(300);
+                    peer.Write(new byte[] { 0x01, 0x00, 0x60, 0x0D, 0x00 });
+                    peer.Flush();
+                    Assert.Equal(7, peer.ReadAsync(reply, 0, 7).WaitAsync(TimeSpan.FromSeconds(3)).Result);
                     Assert.Equal("1B420A8103EB0D", Convert.ToHexString(reply));
                     Assert.True(Saw(events, "handset On", "handset Off"));
                     dranovan.LedState = HardwareStatus.On;
@@ -166,6 +171,10 @@ namespace Tests
                 reader.Start();
                 File.WriteAllText("COM7.peer", "0012345\r\n");
                 Assert.True(Saw(events, "on 0012345"));
+                File.WriteAllText("COM7.peer", "00678");
+                System.Threading.Thread.Sleep(300);
+                File.WriteAllText("COM7.peer", "90\r\n");
+                Assert.True(Saw(events, "on 0012345", "on 0067890"));
                 reader.Stop();
             }
             finally

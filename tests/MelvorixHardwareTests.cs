@@ -144,7 +144,7 @@ namespace Tests
             var hid = new CardReaderHID();
             Assert.Equal(new[] { "HID OMNIKEY 5427" }, hid.ListCardReaders());
             Assert.True(hid.ConnectToCard("HID OMNIKEY 5427"));
-            Assert.Equal("0xA 0xB 0xC 0xD 0x90 0x0 ", hid.GetSerial());
+            Assert.Equal("0xA 0xB 0xC 0xD ", hid.GetSerial());
             Devices.Write("winscard.txt", "HID OMNIKEY 5427=\n");
             Assert.Null(hid.GetSerial());
             hid.DisconnectFromCard();

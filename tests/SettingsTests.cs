@@ -39,6 +39,10 @@ namespace Tests
             read.ReadFromXml(path);
             foreach (var property in typeof(Settings).GetProperties())
                 Assert.Equal(property.GetValue(written), property.GetValue(read));
+
+            new Settings { ServiceServerIp = "unset folders" }.WriteXml(path);
+            read.ReadFromXml(path);
+            Assert.Equal("unset folders", read.ServiceServerIp);
         }
 
         [Fact]
@@ -50,12 +54,13 @@ namespace Tests
         [Fact]
         public void ChangeXmlValueChangesTheAttributeAfterTheMatchInEachMatchingElement()
         {
-            File.WriteAllText(path, "<c><add key=\"a\" value=\"1\"/><add key=\"b\" value=\"2\"/><add value=\"3\" key=\"a\"/></c>");
+            File.WriteAllText(path, "<c><add key=\"a\" value=\"1\"/><add key=\"b\" value=\"2\"/><add value=\"3\" key=\"a\"/><add value=\"4\" key=\"c\"/></c>");
             Settings.ChangeXmlValue(path, "/c/add", "key", "a", "value", "9");
             var text = File.ReadAllText(path);
             Assert.Contains("key=\"a\" value=\"9\"", text);
             Assert.Contains("key=\"b\" value=\"2\"", text);
             Assert.Contains("value=\"3\" key=\"a\"", text);
+            Assert.Contains("value=\"4\" key=\"c\"", text);
         }
 
         [Fact]

@@ -9,15 +9,23 @@ namespace RfidReaders
     public class Serial : RfidReaderBase
     {
         SerialPort sp;
+        string received = "";
         public Serial()
         {
             sp = new SerialPort("COM7");
             sp.DataReceived += (oo, ee) =>
             {
                 // Runs on a SerialPort worker thread; ReadExisting returns only the bytes received
-                // so far.
-                var id = sp.ReadExisting();
-                OnCardConnected(id.Trim(new char[] { '\r', '\n' }));
+                // so far, so they are kept until the line ends.
+                received += sp.ReadExisting();
+                int end;
+                while ((end = received.IndexOfAny(new char[] { '\r', '\n' })) >= 0)
+                {
+                    var id = received.Substring(0, end);
+                    received = received.Substring(end + 1);
+                    if (id.Length > 0)
+                        OnCardConnected(id);
+                }
             };
         }
 

@@ -156,10 +156,9 @@ namespace SettingsManager
                         xw.WriteString(this.TcpBufferSize.ToString());
                         xw.WriteEndElement();
 
-                        // ScriptsFolder and UsbPorts must be set; calling ToString on null throws
-                        // after the file has already been truncated.
+                        // An unset ScriptsFolder or UsbPorts is written as an empty element.
                         xw.WriteStartElement("ScriptsFolder");
-                        xw.WriteString(this.ScriptsFolder.ToString());
+                        xw.WriteString(this.ScriptsFolder);
                         xw.WriteEndElement();
 
                         xw.WriteStartElement("TelverixTimeoutSeconds");
@@ -167,7 +166,7 @@ namespace SettingsManager
                         xw.WriteEndElement();
 
                         xw.WriteStartElement("UsbPorts");
-                        xw.WriteString(this.UsbPorts.ToString());
+                        xw.WriteString(this.UsbPorts);
                         xw.WriteEndElement();
 
                     xw.WriteEndElement();
@@ -237,6 +236,7 @@ namespace SettingsManager
             bool found = false;
             foreach (XmlNode xn in nodes)
             {
+                found = false;
                 foreach (XmlAttribute at in xn.Attributes)
                 {
                     // Attributes are checked in document order, so the attribute named nameValue

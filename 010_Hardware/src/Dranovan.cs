@@ -25,6 +25,9 @@ namespace Hardware
             // subscribers run on that thread.
             sp.DataReceived += (oo, ee) =>
             {
+                // A frame that arrives in pieces is read once all eight bytes are buffered.
+                if (sp.BytesToRead < 8)
+                    return;
                 var b = new byte[8];
                 sp.Read(b, 0, 8);
                 StringBuilder s = new StringBuilder();

@@ -65,6 +65,7 @@ namespace Hardware
 
         public void Stop()
         {
+            this.t.Stop();
             onyxSdkClose();
         }
 

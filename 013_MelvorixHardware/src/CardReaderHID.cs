@@ -189,11 +189,12 @@ namespace Melvorix.Hardware
             // The same request object serves as both the send and the receive header.
             Int32 rc = SCardTransmit(_card, m_SendPci, bytSendBuf, 5,m_SendPci, bytRecBuf, ref bytRecBufLen);
 
-            if ((rc == 0) && (bytRecBufLen > 0) && (bytRecBufLen < 1000))
+            // The reply ends with the status word, 90 00 when the card gave its serial.
+            if ((rc == 0) && (bytRecBufLen > 2) && (bytRecBufLen < 1000) && bytRecBuf[bytRecBufLen - 2] == 0x90 && bytRecBuf[bytRecBufLen - 1] == 0x00)
             {
                 StringBuilder serial = new StringBuilder();
-                // Every received byte is formatted in the same "0x.. " form as CardReaderCastles.
-                for (int j = 0; j < bytRecBufLen; j++)
+                // Every byte before the status word is formatted in the same "0x.. " form as CardReaderCastles.
+                for (int j = 0; j < bytRecBufLen - 2; j++)
                 {
                     serial.Append("0x" + bytRecBuf[j].ToString("X") + " ");
                 }

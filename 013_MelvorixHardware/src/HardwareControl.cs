@@ -133,8 +133,8 @@ namespace Melvorix.Hardware
             TimerCallback callback = new TimerCallback(HardwareStatusCallback);
             // Fires at once and then every 200 ms. The callback touches this class's statics, so a
             // tick that arrives before this constructor returns waits for type initialization to
-            // finish. Ticks are not serialized: if a poll plus its handlers takes over 200 ms, it
-            // overlaps the next one.
+            // finish. Ticks are serialized: if a poll plus its handlers takes over 200 ms, the
+            // next one waits for it.
             _hwStatusTimer = new Timer(callback, null, 0, 200);
 
             // Luci, Arie2 and Zivo2 use the HID reader; every other terminal uses the Castles
@@ -268,6 +268,7 @@ namespace Melvorix.Hardware
         #region Private Members
 
         // This timer callback is used to check hardware button pressed states
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private static void HardwareStatusCallback(object data)
         {
             // Null means nothing is pressed. A non-null array raises the event on every tick, so a
@@ -280,10 +281,11 @@ namespace Melvorix.Hardware
                 OnHardwareButtonPressed(new HardwareButtonPressedEventArgs(pressedHardwareButtons));
             }
 
-            // Reads the hook twice; the value stored and reported is the second read.
-            if (_currenthandsetState != _currentBoard.HandsetHook)
+            // Reads the hook once; that value is compared, stored and reported.
+            var handsetHook = _currentBoard.HandsetHook;
+            if (_currenthandsetState != handsetHook)
             {
-                _currenthandsetState = _currentBoard.HandsetHook;
+                _currenthandsetState = handsetHook;
                 OnHandsetStateChanged(new HandsetHookStateChangedEventArgs(_currenthandsetState));
             }
 
@@ -304,25 +306,28 @@ namespace Melvorix.Hardware
         /// </summary>
         private static void OnHardwareButtonPressed(HardwareButtonPressedEventArgs e)
         {
-            if (HardwareButtonPressed != null)
+            var handler = HardwareButtonPressed;
+            if (handler != null)
             {
-                HardwareButtonPressed(null, e);
+                handler(null, e);
             }
         }
 
         private static void OnHandsetStateChanged(HandsetHookStateChangedEventArgs e)
         {
-            if (HandsetHookStateChanged != null)
+            var handler = HandsetHookStateChanged;
+            if (handler != null)
             {
-                HandsetHookStateChanged(null, e);
+                handler(null, e);
             }
         }
 
         private static void OnAudioJackSense()
         {
-            if (AudioJackSense != null)
+            var handler = AudioJackSense;
+            if (handler != null)
             {
-                AudioJackSense(null, EventArgs.Empty);
+                handler(null, EventArgs.Empty);
             }
         }
 

@@ -423,13 +423,11 @@ namespace Melvorix.Hardware
 
                 // The handshake makes two waits of up to 10 polls each, 50 ms apart, so each wait
                 // lasts at most about 500 ms and one command can block the caller for about 1 s.
-                // The counter is shared by both waits, and CTS seen only on the tenth poll still
-                // leaves it at 0.
+                // The counter is shared by both waits; it reaches 0 only when all ten polls failed.
                 do
                 {
                     Thread.Sleep(50);
-                    i--;
-                } while (_scannerPort.CtsHolding != true && i > 0);
+                } while (_scannerPort.CtsHolding != true && --i > 0);
 
                 // The command is written only if CTS came up while polls remained. Otherwise
                 // nothing is sent, i stays 0, and the check below reports the error.
@@ -443,8 +441,7 @@ namespace Melvorix.Hardware
                     do
                     {
                         Thread.Sleep(50);
-                        i--;
-                    } while (_scannerPort.CtsHolding == true && i > 0);
+                    } while (_scannerPort.CtsHolding == true && --i > 0);
                 }
                 
                 // This single test covers both outcomes: CTS never rising before the write, or CTS

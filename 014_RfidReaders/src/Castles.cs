@@ -98,6 +98,9 @@ namespace RfidReaders
                                     {
                                         uniqueId = rfidCardReader.GetSerial();
                                         rfidCardReader.DisconnectFromCard();
+                                        // A card whose serial cannot be read is not reported.
+                                        if (uniqueId == null)
+                                            continue;
                                         // A connect event fires only when the serial differs from
                                         // the one last recorded for this reader. A card left on
                                         // the reader is reported once, not on every poll.
@@ -113,7 +116,7 @@ namespace RfidReaders
                                     {
                                     }
 
-                                    // History is written after every successful connect, including
+                                    // History is written after every connect that gave a serial, and
                                     // when reading the serial threw. In that case uniqueId still
                                     // holds the value from the previous read.
                                     if (cardHistory.ContainsKey(r))

@@ -21,7 +21,7 @@ namespace SystemSetup
                     return false;
                 }
 
-                var ping = new Ping();
+                using var ping = new Ping();
                 try
                 {
                     var reply = ping.Send(Google);

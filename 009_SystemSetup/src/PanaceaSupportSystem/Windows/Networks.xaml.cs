@@ -70,7 +70,8 @@ namespace PanaceaSupportSystem.Windows
 		}
 
 		/// <summary>
-		/// On success the profile is saved as wifi/&lt;name&gt;.xml under Common.Path(). At an
+		/// On success the profile is saved as wifi/&lt;name&gt;.xml under Common.Path(), characters invalid in a
+		/// file name replaced by _. At an
 		/// automatic start, App imports every file in that folder with netsh.
 		/// </summary>
 		private void OnConnectedComplete(bool success)
@@ -88,7 +89,7 @@ namespace PanaceaSupportSystem.Windows
 			if (!Directory.Exists($"{Common.Path()}wifi"))
 				Directory.CreateDirectory($"{Common.Path()}wifi");
 
-			File.WriteAllText($"{Common.Path()}wifi/{_lastAP.Name}.xml", _lastAP.GetProfileXML());
+			File.WriteAllText($"{Common.Path()}wifi/{string.Join("_", _lastAP.Name.Split(Path.GetInvalidFileNameChars()))}.xml", _lastAP.GetProfileXML());
 
 			Dispatcher.Invoke(Close);
 		}

@@ -41,7 +41,7 @@ namespace SystemSetup.Windows
 					request1.ContentType = "application/x-www-form-urlencoded";
 					using (StreamWriter sw = new StreamWriter(request1.GetRequestStream()))
 					{
-						sw.Write("name=" + txt.Text);
+						sw.Write("name=" + WebUtility.UrlEncode(txt.Text));
 						sw.Flush();
 					}
 					using (var response = await request1.GetResponseAsync())
@@ -59,10 +59,10 @@ namespace SystemSetup.Windows
 				if (!System.Diagnostics.Debugger.IsAttached)
 				{
 					Common.SetMachineName(txt.Text);
-					RunScript("SecureGPO");
-					RunScript("freeze");
+					await RunScript("SecureGPO");
+					await RunScript("freeze");
 
-					RunScript("restart");
+					await RunScript("restart");
 				}
 			}
 			catch (Exception exception)
@@ -71,11 +71,12 @@ namespace SystemSetup.Windows
 			}
 		}
 
-		private void RunScript(string name)
+		private async System.Threading.Tasks.Task RunScript(string name)
 		{
 			try
 			{
-				System.Diagnostics.Process.Start(Common.Path() + "Scripts/" + name + ".cmd").WaitForExit();
+				// The wait runs off the UI thread, so the window stays responsive.
+				await System.Threading.Tasks.Task.Run(() => System.Diagnostics.Process.Start(Common.Path() + "Scripts/" + name + ".cmd").WaitForExit());
 			}
 			catch
 			{
