@@ -65,7 +65,7 @@ namespace UserPlugins.Radio
 
         /// <summary>
         /// Clears the list, then loads a directory XML document as categories followed by stations.
-        /// Any failure returns null instead of throwing, and the progress bar is hidden either way.
+        /// A failure is passed on to the caller, and the progress bar is hidden either way.
         /// </summary>
         private async Task<AsyncObservableCollection<ServerItem>> GetListFromUrl(string url)
         {
@@ -79,6 +79,8 @@ namespace UserPlugins.Radio
                 // Pushed before the fetch so that the back handler's pop-and-reload arithmetic
                 // holds even when this load fails.
                 _path.Add(url);
+                // The list shown from here on is on _path, not the favourites.
+                _visitedFavorites = false;
 
                 var doc = await _client.Fetch(url);
 
@@ -142,7 +144,7 @@ namespace UserPlugins.Radio
                         _favoritesItem,
                         _showPlayerItem
                     };
-                else if (lazy.CustomButtons.Contains(_backItem))
+                else if (_path.Count <= 1 && lazy.CustomButtons.Contains(_backItem))
                     lazy.CustomButtons = new ObservableCollection<ServerItem>
                     {
                         _favoritesItem,
@@ -153,7 +155,7 @@ namespace UserPlugins.Radio
             }
             catch
             {
-                return null;
+                throw;
             }
             finally
             {
@@ -290,7 +292,7 @@ namespace UserPlugins.Radio
                 try
                 {
                     lazy.SetItemsSource(await GetListFromUrl(
-                        $@"http://fenrariademo.vtuner.com/setupapp/fenrariademo/asp/browsexml/search.asp?sSearchtype=2&search={e}"), true);
+                        $@"http://fenrariademo.vtuner.com/setupapp/fenrariademo/asp/browsexml/search.asp?sSearchtype=2&search={Uri.EscapeDataString(e)}"), true);
                 }
                 catch
                 {

@@ -23,7 +23,9 @@ namespace UserPlugins.Favorites
 
         private void lst_ItemClick(object sender, System.EventArgs e)
         {
-            PanaceaLib.Host.LoadedIPlugins[category.Id].OpenItem(sender as PanaceaLib.ServerItem);
+            // A search result goes to the plugin whose favorites hold it, not to the selected group's.
+            var owner = PanaceaLib.Host.LoadedIPlugins.FirstOrDefault(p => (p.Value as PanaceaLib.Interfaces.IHasFavorites)?.Favorites.Contains(sender as PanaceaLib.ServerItem) == true).Value;
+            (owner ?? PanaceaLib.Host.LoadedIPlugins[category.Id]).OpenItem(sender as PanaceaLib.ServerItem);
         }
 
         private void PluginUserControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
@@ -122,6 +124,10 @@ namespace UserPlugins.Favorites
                 {
                     return;
                 }
+
+                // A search result belongs to the plugin whose favorites hold it.
+                pluginid = PanaceaLib.Host.LoadedIPlugins.FirstOrDefault(p => (p.Value as PanaceaLib.Interfaces.IHasFavorites)?.Favorites.Contains(item) == true).Key ?? pluginid;
+                lp = PanaceaLib.Host.LoadedIPlugins[pluginid] as PanaceaLib.Interfaces.IHasFavorites;
                 
                 // The local list is changed first; the plugin then persists it itself, or the
                 // removal goes to the server.

@@ -94,9 +94,9 @@ namespace UserPlugins.WebBrowser.SubProcess
             };
             _browser.DocumentCompleted += (s, e) =>
             {
-                Program.Send("DocumentCompleted", e.Url.ToString());
                 if (e.Url != _browser.Url)
                     return;
+                Program.Send("DocumentCompleted", e.Url.ToString());
                 _browser.Document.Focusing += (o, a) =>
                 {
                     var element = _browser.Document.ActiveElement;

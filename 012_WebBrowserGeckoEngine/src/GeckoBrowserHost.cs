@@ -4,16 +4,12 @@ using System.Windows.Forms.Integration;
 using System.Windows.Media.Imaging;
 using Gecko;
 using PanaceaLib;
-using PanaceaLib.Multilinguality;
 using PanaceaLib.WebBrowser.Integration;
-using UserPlugins.WebBrowserCef.Controls;
-using WebBrowserGeckoEngine;
 
 namespace UserPlugins.WebBrowserGeckoEngine
 {
     /// <summary>
-    /// One tab of the Gecko engine: the Gecko browser in a WindowsFormsHost. A page of a domain whose
-    /// certificate was not trusted is shown only after the person agrees.
+    /// One tab of the Gecko engine: the Gecko browser in a WindowsFormsHost.
     /// </summary>
     public class GeckoBrowserHost : Grid, IBrowserHost, IDisposable
     {
@@ -34,7 +30,6 @@ namespace UserPlugins.WebBrowserGeckoEngine
             _browser.Navigated += (s, e) =>
             {
                 UrlChanged?.Invoke(this, Url);
-                AskAboutUntrustedDomain(e.Uri);
             };
             _browser.DocumentCompleted += (s, e) =>
             {
@@ -47,20 +42,6 @@ namespace UserPlugins.WebBrowserGeckoEngine
                 NewWindow?.Invoke(this, e.Uri.ToString());
             };
             _browser.Navigate(url ?? "about:blank");
-        }
-
-        /// <summary>
-        /// GeckoBrowserManager lets pages of a domain with a certificate it could not trust load, and
-        /// lists the domain; the person then chooses to stay or to go back.
-        /// </summary>
-        private async void AskAboutUntrustedDomain(Uri uri)
-        {
-            if (!GeckoBrowserManager.UntrustedDomains.Contains(uri.Host))
-                return;
-            var popup = new YesNoPopup { Text = new Translator("WebBrowserCef").Translate("The certificate of this site is not trusted. Do you want to continue?") };
-            await Host.ThemeManager.ShowPopup(popup);
-            if (popup.Result != true)
-                GoBack();
         }
 
         public bool CanGoBack => _browser.CanGoBack;
@@ -124,6 +105,7 @@ namespace UserPlugins.WebBrowserGeckoEngine
                 {
                     var ms = new System.IO.MemoryStream();
                     bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                    ms.Position = 0;
                     Thumbnail?.StreamSource?.Dispose();
                     var image = new BitmapImage();
                     image.BeginInit();

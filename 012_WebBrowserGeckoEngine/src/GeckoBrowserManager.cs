@@ -100,7 +100,7 @@ namespace WebBrowserGeckoEngine
             GeckoPreferences.User["geo.enabled"] = false;
             GeckoPreferences.User["browser.safebrowsing.enabled"] = false;
             GeckoPreferences.User["browser.safebrowsing.malware.enabled"] = false;
-            GeckoPreferences.User["network.http.pipelining "] = true;
+            GeckoPreferences.User["network.http.pipelining"] = true;
             GeckoPreferences.User["network.http.proxy.pipelining"] = true;
             GeckoPreferences.User["security.dialog_enable_delay"] = 0;
 
@@ -172,9 +172,7 @@ namespace WebBrowserGeckoEngine
                 return;
             }
 
-            e.OverrideResult = CertOverride.Untrusted | CertOverride.Mismatch | CertOverride.Time;
-            e.Handled = true;
-            e.Temporary = true;
+            // The certificate is not overridden, so Gecko refuses the page; the domain is listed.
             UntrustedDomains.Add(e.Host);
         }
 
@@ -246,9 +244,12 @@ namespace WebBrowserGeckoEngine
                                 {
                                     case 0:
                                     case 5:
-                                    case 1:
                                     case 7:
                                         break;
+                                    case 1:
+                                        // Finished, also when the server gave no length and the percentage stays -1.
+                                        prog = 100;
+                                        return;
                                     default:
                                         Host.Logger.Error(this, "download cancelled" + state);
                                         cancelled = true;

@@ -342,22 +342,11 @@ namespace Gecko.Cache
 
 namespace Gecko.Net
 {
-    [Flags]
-    public enum CertOverride
-    {
-        Untrusted = 1,
-        Mismatch = 2,
-        Time = 4
-    }
-
     public class CertOverrideEventArgs : EventArgs
     {
         public string Host { get; set; }
         public int Port { get; set; }
         public object Certificate { get; set; }
-        public CertOverride OverrideResult { get; set; }
-        public bool Handled { get; set; }
-        public bool Temporary { get; set; }
     }
 
     /// <summary>Decides about certificates that fail validation; this renderer checks none.</summary>

@@ -128,6 +128,8 @@ namespace UserPlugins.Games.Controls
             
             this.Dispatcher.Invoke((Action)(() =>
                 {
+                    this._process.Dispose();
+                    this._process = null;
                     Host.GoBack();
                 }));
             

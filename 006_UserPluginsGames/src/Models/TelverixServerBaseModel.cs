@@ -29,9 +29,7 @@ namespace UserPlugins.Games.Models
                 if (value != this.__id)
                 {
                     this.__id = value;
-                    // The notification carries the name "__id", so listeners must match that
-                    // string rather than "_id".
-                    this.NotifyPropertyChanged("__id");
+                    this.NotifyPropertyChanged("_id");
                 }
             }
         }

@@ -247,9 +247,10 @@ namespace UserPlugins.WebBrowser
                             .Translate("This domain is blocked"), 5000);
                     }));
                 }
-                else if (!Settings.WhiteList.Any(s => WildcardMatch(s, uri.Host)))
+                // A whitelist with entries lets only its hosts load.
+                else if (Settings.WhiteList.Any() && !Settings.WhiteList.Any(s => WildcardMatch(s, uri.Host)))
                 {
-                    e.Cancel = false;
+                    e.Cancel = true;
                 }
             }
             catch

@@ -130,7 +130,7 @@ namespace UserPlugins.Games.Games.TicTacToe
         }
 
         /// <summary>
-        /// Any exception from Host.ShowPage is swallowed here.
+        /// Any exception from Host.ShowPage is logged here.
         /// </summary>
         public void ShowGame(object sender, object[] parameters)
         {
@@ -138,8 +138,9 @@ namespace UserPlugins.Games.Games.TicTacToe
             {
                 Host.ShowPage(this);
             }
-            catch
+            catch (Exception e)
             {
+                Host.Logger.Error(this, e.Message);
             }
         }
         public Task Execute()

@@ -82,8 +82,10 @@ namespace UserPlugins.WebBrowser.BrowserEngine
 	        ((System.Windows.Forms.WebBrowser) Browser).CanGoForwardChanged += Browser_CanGoForwardChanged;
 	        ((System.Windows.Forms.WebBrowser) Browser).DocumentCompleted +=delegate(object oo, WebBrowserDocumentCompletedEventArgs ee)
 	        {
-		        // The completed document's URL is reported and IsBusy is cleared. IsBusy stays
-		        // true from the top-level Navigated until a document completes.
+		        // The top document's URL is reported and IsBusy is cleared; frames are skipped, as
+		        // in Navigated. IsBusy stays true from the top-level Navigated until then.
+		        if(ee.Url?.ToString() != ((System.Windows.Forms.WebBrowser)Browser).Url?.ToString())
+			        return;
 		        this.Navigated?.Invoke(this,ee.Url.ToString());
 				IsBusy = false;
 	        };
@@ -179,6 +181,7 @@ namespace UserPlugins.WebBrowser.BrowserEngine
 		        {
 			        var ms = new System.IO.MemoryStream();
 			        bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+			        ms.Position = 0;
 
 			        // ReSharper disable once PossibleNullReferenceException
 			        Thumbnail?.StreamSource?.Dispose();

@@ -42,7 +42,9 @@ namespace UserPlugins.WebBrowser.BrowserEngine
             server.WaitForConnection();
             sendPipe.WaitForConnection();
 
-            _processes.Add(process);
+            // Exited runs on a pool thread, so the list is locked.
+            lock (_processes)
+                _processes.Add(process);
             // EnableRaisingEvents is required for Exited to fire, and the exit handler removes and
             // disposes the process.
             process.EnableRaisingEvents = true;
@@ -57,7 +59,8 @@ namespace UserPlugins.WebBrowser.BrowserEngine
 
         private void p_Exited(object sender, EventArgs e)
         {
-            _processes.Remove(sender as Process);
+            lock (_processes)
+                _processes.Remove(sender as Process);
             (sender as Process).Dispose();
         }
     }

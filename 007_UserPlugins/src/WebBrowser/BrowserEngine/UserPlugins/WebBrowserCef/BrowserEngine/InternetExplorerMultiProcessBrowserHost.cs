@@ -50,13 +50,12 @@ namespace UserPlugins.WebBrowser.BrowserEngine.UserPlugins.WebBrowserCef.Browser
             Margin = new System.Windows.Thickness(0);
 
             // The event loop runs on a pool thread until the in pipe disconnects or a message
-            // deserializes to null. Any exception ends it silently, and after that no further
-            // events are raised.
+            // deserializes to null. An exception skips only the message that caused it.
             Task.Run(async () =>
             {
-                try
+                while (_streamIn.IsConnected)
                 {
-                    while (_streamIn.IsConnected)
+                    try
                     {
                         var obj = await ReadIn();
                         if (obj == null) return;
@@ -69,6 +68,7 @@ namespace UserPlugins.WebBrowser.BrowserEngine.UserPlugins.WebBrowserCef.Browser
                                 {
                                     obj.Args = new object[] {0};
                                 }
+                                BeginInvoke(() => OnProgressChanged(Convert.ToInt32(((object[]) obj.Args)[0])));
                                 break;
                             case "UrlChanged":
                                 // Raises with the host's current Url; any arguments in the message
@@ -84,14 +84,22 @@ namespace UserPlugins.WebBrowser.BrowserEngine.UserPlugins.WebBrowserCef.Browser
                                     Url = ((object[]) obj.Args)[0].ToString()
                                 };
                                 Console.WriteLine("Navigating");
-                                OnNavigating(args);
-                                    _writerIn.WriteLine(Utils.Serialize(new Message()
+                                // The answer is written even when a handler throws, since the
+                                // browser process waits for it.
+                                try
                                 {
-                                    Args = new object[]
+                                    OnNavigating(args);
+                                }
+                                finally
+                                {
+                                    _writerIn.WriteLine(Utils.Serialize(new Message()
                                     {
-                                        args.Cancel
-                                    }
-                                }));
+                                        Args = new object[]
+                                        {
+                                            args.Cancel
+                                        }
+                                    }));
+                                }
                                 // A cancelled navigation leaves Url and IsNavigating unchanged.
                                 if (!args.Cancel)
                                 {
@@ -130,10 +138,10 @@ namespace UserPlugins.WebBrowser.BrowserEngine.UserPlugins.WebBrowserCef.Browser
                                 break;
                         }
                     }
-                }
-                catch
-                {
-                    // Term trap, ignore and kill task
+                    catch
+                    {
+                        // Term trap, ignore this message
+                    }
                 }
             });
         }
@@ -187,7 +195,8 @@ namespace UserPlugins.WebBrowser.BrowserEngine.UserPlugins.WebBrowserCef.Browser
             }
         }
         /// <summary>
-        /// Blocks the calling thread until a non-null line arrives. Any exception returns null.
+        /// Blocks the calling thread until a line arrives or the pipe closes. A closed pipe or any
+        /// exception returns null.
         /// </summary>
         private Message ReadOut()
         {
@@ -195,7 +204,7 @@ namespace UserPlugins.WebBrowser.BrowserEngine.UserPlugins.WebBrowserCef.Browser
             {
                 var result = _readerOut.ReadLine();
 
-                while (result == null)
+                while (result == null && _streamOut.IsConnected)
                 {
                     result = _readerOut.ReadLine();
                 }
@@ -561,6 +570,7 @@ namespace UserPlugins.WebBrowser.BrowserEngine.UserPlugins.WebBrowserCef.Browser
                     // disposed when a newer thumbnail replaces it.
                     var ms = new MemoryStream();
                     bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                    ms.Position = 0;
                     Thumbnail?.StreamSource?.Dispose();
                     var bitmapImage = new BitmapImage();
                     bitmapImage.BeginInit();
