@@ -153,10 +153,6 @@ namespace UserPlugins.Radio
 
                 return collection;
             }
-            catch
-            {
-                throw;
-            }
             finally
             {
                 Progressbar.Visibility = Visibility.Hidden;

@@ -21,11 +21,18 @@ namespace UserPlugins.Favorites
             lst.SetItemsSource(new PanaceaLib.AsyncObservableCollection<PanaceaLib.ServerItem>((PanaceaLib.Host.LoadedIPlugins[e.Id] as PanaceaLib.Interfaces.IHasFavorites).Favorites), false); 
         }
 
+        /// <summary>
+        /// The key of the plugin whose favorites hold the item, or null. A search result can belong
+        /// to another plugin than the selected group.
+        /// </summary>
+        private static string OwnerOf(PanaceaLib.ServerItem item)
+        {
+            return PanaceaLib.Host.LoadedIPlugins.FirstOrDefault(p => (p.Value as PanaceaLib.Interfaces.IHasFavorites)?.Favorites.Contains(item) == true).Key;
+        }
+
         private void lst_ItemClick(object sender, System.EventArgs e)
         {
-            // A search result goes to the plugin whose favorites hold it, not to the selected group's.
-            var owner = PanaceaLib.Host.LoadedIPlugins.FirstOrDefault(p => (p.Value as PanaceaLib.Interfaces.IHasFavorites)?.Favorites.Contains(sender as PanaceaLib.ServerItem) == true).Value;
-            (owner ?? PanaceaLib.Host.LoadedIPlugins[category.Id]).OpenItem(sender as PanaceaLib.ServerItem);
+            PanaceaLib.Host.LoadedIPlugins[OwnerOf(sender as PanaceaLib.ServerItem) ?? category.Id].OpenItem(sender as PanaceaLib.ServerItem);
         }
 
         private void PluginUserControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
@@ -125,8 +132,7 @@ namespace UserPlugins.Favorites
                     return;
                 }
 
-                // A search result belongs to the plugin whose favorites hold it.
-                pluginid = PanaceaLib.Host.LoadedIPlugins.FirstOrDefault(p => (p.Value as PanaceaLib.Interfaces.IHasFavorites)?.Favorites.Contains(item) == true).Key ?? pluginid;
+                pluginid = OwnerOf(item) ?? pluginid;
                 lp = PanaceaLib.Host.LoadedIPlugins[pluginid] as PanaceaLib.Interfaces.IHasFavorites;
                 
                 // The local list is changed first; the plugin then persists it itself, or the

@@ -70,9 +70,9 @@ namespace PanaceaSupportSystem.Windows
 		}
 
 		/// <summary>
-		/// On success the profile is saved as wifi/&lt;name&gt;.xml under Common.Path(), characters invalid in a
-		/// file name replaced by _. At an
-		/// automatic start, App imports every file in that folder with netsh.
+		/// On success the profile is saved as wifi/&lt;name&gt;.xml under Common.Path(), with
+		/// characters invalid in a file name replaced by _. At an automatic start, App imports
+		/// every file in that folder with netsh.
 		/// </summary>
 		private void OnConnectedComplete(bool success)
 		{
