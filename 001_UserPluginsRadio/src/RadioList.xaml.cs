@@ -172,9 +172,9 @@ namespace UserPlugins.Radio
             {
                 DependencyObject child = VisualTreeHelper.GetChild(depObj, i);
 
-                if (child != null && child is T)
+                if (child is T found)
                 {
-                    return (T)child;
+                    return found;
                 }
 
                 T childOfChild = FindVisualChild<T>(child);
@@ -193,7 +193,7 @@ namespace UserPlugins.Radio
             _loaded = true;
         }
 
-        private void UIElement_OnPreviewMouseDown(object sender, RoutedEventArgs e)
+        private void FavoriteButton_OnClick(object sender, RoutedEventArgs e)
         {
             // Marks the routed Click as handled so it does not bubble further up from the heart
             // button inside the item template.
@@ -201,30 +201,28 @@ namespace UserPlugins.Radio
 
             try
             {
-                var t = "Radio";
                 // Anonymous users get a login prompt instead of a toggle. The page is shown again
                 // after login, and nothing is changed.
                 if (Host.User.ID == null)
                 {
-                    Host.RequestLogin($@"{new Translator(t).Translate("You need an account to add favorites")}", () =>
+                    Host.RequestLogin(_translator.Translate("You need an account to add favorites"), () =>
                     {
                         Host.ShowPage(this, true);
                     });
                     return;
                 }
-                var b = sender as Button;
-                var link = b.Tag as RadioItem;
+                var station = ((Button)sender).Tag as RadioItem;
 
                 // Favourites are matched by Id, not by reference.
-                if (_plugin.Favorites.Any(mm => mm.Id == link.Id))
+                if (_plugin.Favorites.Any(favorite => favorite.Id == station.Id))
                 {
-                    link.RemoveFromFavorites();
-                    Host.ThemeManager.Toast($@"{new Translator(t).Translate("This radio station station has been removed from your favorites")}");
+                    station.RemoveFromFavorites();
+                    Host.ThemeManager.Toast(_translator.Translate("This radio station station has been removed from your favorites"));
                 }
                 else
                 {
-                    link.AddToFavorites();
-                    Host.ThemeManager.Toast($@"{new Translator(t).Translate("This radio station station has been added to your favorites")}");
+                    station.AddToFavorites();
+                    Host.ThemeManager.Toast(_translator.Translate("This radio station station has been added to your favorites"));
                 }
 
                 // Sends the whole favourites list each time, keyed by user ID. Any failure in the
@@ -242,14 +240,13 @@ namespace UserPlugins.Radio
         {
             // Categories open as a new list. Any other item is assumed to be a RadioItem and
             // opened in the player.
-            if (sender is Category)
+            if (sender is Category category)
             {
-                var t = (Category)sender;
                 lazy.SetItemsSource(new AsyncObservableCollection<ServerItem>(), true);
 
                 try
                 {
-                    lazy.SetItemsSource(await GetListFromUrl(t.Url), true);
+                    lazy.SetItemsSource(await GetListFromUrl(category.Url), true);
                 }
                 catch
                 {
@@ -258,20 +255,19 @@ namespace UserPlugins.Radio
             }
             else
             {
-                var t = (RadioItem)sender;
-                _plugin.OpenItem(t);
+                _plugin.OpenItem((RadioItem)sender);
             }
         }
 
         private async void LazyLoadingTabControl_OnCategoryRequested(object sender, ServerGroupItem e)
         {
-            var a = (Category)e;
+            var category = (Category)e;
             // A top-level category starts a new path. After the load, the path holds one URL, so
             // no Back is shown.
             _path.Clear();
             try
             {
-                lazy.SetItemsSource(await GetListFromUrl(a.Url), true);
+                lazy.SetItemsSource(await GetListFromUrl(category.Url), true);
             }
             catch
             {
@@ -347,7 +343,7 @@ namespace UserPlugins.Radio
                     Host.MediaPlayer.IsPlaying)
                     Host.MediaPlayer.Notify();
                 else
-                    Host.ThemeManager.Toast($@"{_translator.Translate("Please select a radio station")}");
+                    Host.ThemeManager.Toast(_translator.Translate("Please select a radio station"));
                 return;
             }
             else if (e == _favoritesItem)

@@ -4,7 +4,7 @@ using PanaceaLib;
 namespace UserPlugins.Radio.Models
 {
     [DataContract]
-    public class MoviePriority : ItemPriority
+    public class RadioPriority : ItemPriority
     {
         /// <summary>
         /// This override serializes the item under the key "radioItem".
