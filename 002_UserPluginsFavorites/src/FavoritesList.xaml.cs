@@ -7,7 +7,7 @@ namespace UserPlugins.Favorites
     /// </summary>
     public partial class FavoritesList : PanaceaLib.Controls.PanaceaPage
     {
-        private PanaceaLib.ServerGroupItem category;
+        private PanaceaLib.ServerGroupItem selectedCategory;
 
         public FavoritesList()
         {
@@ -17,7 +17,7 @@ namespace UserPlugins.Favorites
         private void lst_CategoryRequested(object sender, PanaceaLib.ServerGroupItem e)
         {
             // Remembers the group so item clicks go to the plugin that owns it.
-            category = e;
+            selectedCategory = e;
             lst.SetItemsSource(new PanaceaLib.AsyncObservableCollection<PanaceaLib.ServerItem>((PanaceaLib.Host.LoadedIPlugins[e.Id] as PanaceaLib.Interfaces.IHasFavorites).Favorites), false); 
         }
 
@@ -32,7 +32,7 @@ namespace UserPlugins.Favorites
 
         private void lst_ItemClick(object sender, System.EventArgs e)
         {
-            PanaceaLib.Host.LoadedIPlugins[OwnerOf(sender as PanaceaLib.ServerItem) ?? category.Id].OpenItem(sender as PanaceaLib.ServerItem);
+            PanaceaLib.Host.LoadedIPlugins[OwnerOf(sender as PanaceaLib.ServerItem) ?? selectedCategory.Id].OpenItem(sender as PanaceaLib.ServerItem);
         }
 
         private void PluginUserControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
@@ -102,7 +102,7 @@ namespace UserPlugins.Favorites
             lst.CustomCategories = categories;
         }
 
-        private void ButtonBase_OnClick(object sender, System.Windows.RoutedEventArgs e)
+        private void RemoveButton_OnClick(object sender, System.Windows.RoutedEventArgs e)
         {
             try
             {
@@ -120,8 +120,8 @@ namespace UserPlugins.Favorites
 
                 string pluginid = lst.SelectedCategory.Id;
 
-                PanaceaLib.Interfaces.IHasFavorites lp = PanaceaLib.Host.LoadedIPlugins[pluginid] as PanaceaLib.Interfaces.IHasFavorites;
-                if (lp == null)
+                PanaceaLib.Interfaces.IHasFavorites favoritesPlugin = PanaceaLib.Host.LoadedIPlugins[pluginid] as PanaceaLib.Interfaces.IHasFavorites;
+                if (favoritesPlugin == null)
                 {
                     return;
                 }
@@ -133,14 +133,14 @@ namespace UserPlugins.Favorites
                 }
 
                 pluginid = OwnerOf(item) ?? pluginid;
-                lp = PanaceaLib.Host.LoadedIPlugins[pluginid] as PanaceaLib.Interfaces.IHasFavorites;
+                favoritesPlugin = PanaceaLib.Host.LoadedIPlugins[pluginid] as PanaceaLib.Interfaces.IHasFavorites;
                 
                 // The local list is changed first; the plugin then persists it itself, or the
                 // removal goes to the server.
-                lp.Favorites.Remove(item);
-                if (lp is PanaceaLib.Interfaces.IUpdatesFavorites)
+                favoritesPlugin.Favorites.Remove(item);
+                if (favoritesPlugin is PanaceaLib.Interfaces.IUpdatesFavorites updater)
                 {
-                    (lp as PanaceaLib.Interfaces.IUpdatesFavorites).UpdateFavorites();
+                    updater.UpdateFavorites();
                 }
                 else
                 {
