@@ -8,16 +8,16 @@ namespace RfidReaders
 {
     public class Serial : RfidReaderBase
     {
-        SerialPort sp;
+        SerialPort port;
         string received = "";
         public Serial()
         {
-            sp = new SerialPort("COM7");
-            sp.DataReceived += (oo, ee) =>
+            port = new SerialPort("COM7");
+            port.DataReceived += (sender, e) =>
             {
                 // Runs on a SerialPort worker thread; ReadExisting returns only the bytes received
                 // so far, so they are kept until the line ends.
-                received += sp.ReadExisting();
+                received += port.ReadExisting();
                 int end;
                 while ((end = received.IndexOfAny(new char[] { '\r', '\n' })) >= 0)
                 {
@@ -34,7 +34,7 @@ namespace RfidReaders
             try
             {
                 // An open failure is only logged, and no cards are reported afterwards.
-                sp.Open();
+                port.Open();
             }
             catch (Exception)
             {
@@ -44,8 +44,8 @@ namespace RfidReaders
 
         public override void Stop()
         {
-            sp.Close();
-            sp.Dispose();
+            port.Close();
+            port.Dispose();
         }
     }
 }
