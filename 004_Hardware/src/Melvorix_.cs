@@ -149,19 +149,19 @@ namespace Hardware
         {
             // Jao18 reports the handset as global keystrokes: F23 is on-hook change to On, F24 to
             // Off. Marking them handled keeps the keys from reaching other applications.
-            HookManager.KeyDown += (oo, ee) =>
+            HookManager.KeyDown += (sender, e) =>
             {
-                switch (ee.KeyCode)
+                switch (e.KeyCode)
                 {
                     case System.Windows.Forms.Keys.F23:
                         _handsetState = HardwareStatus.On;
                         OnHandsetStateChanged();
-                        ee.Handled = true;
+                        e.Handled = true;
                         break;
                     case System.Windows.Forms.Keys.F24:
                         _handsetState = HardwareStatus.Off;
                         OnHandsetStateChanged();
-                        ee.Handled = true;
+                        e.Handled = true;
                         break;
                 }
             };
