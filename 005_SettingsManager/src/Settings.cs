@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text;
 using System.Xml;
 using System.IO;
 
@@ -184,62 +183,56 @@ namespace SettingsManager
         /// <param name="path"></param>
         public void ReadFromXml(String path)
         {
-            var sb = new StringBuilder();
             var xml = System.IO.File.ReadAllText(path);
             
             using (var reader = XmlReader.Create(new StringReader(xml)))
             {
-                var settings = new XmlWriterSettings();
-                settings.Indent = true;
-                using (var writer = XmlWriter.Create(sb, settings))
+                string nodeName = "";
+                while (reader.Read())
                 {
-                    string nodeName = "";
-                    while (reader.Read())
+                    switch (reader.NodeType)
                     {
-                        switch (reader.NodeType)
-                        {
-                            // Remember the element so the text that follows is assigned to it.
-                            // Empty elements give no Text node, so the property keeps its current
-                            // value.
-                            case XmlNodeType.Element:
-                                nodeName = reader.Name;
-                                break;
-                            case XmlNodeType.Text:
-                                // Indentation whitespace is reported as a Whitespace node, not
-                                // Text, so it never reaches here. Text under unknown element names
-                                // is ignored by SetValue.
-                                SetValue(nodeName, reader.Value);
-                                break;
-                            case XmlNodeType.Attribute:
-                            case XmlNodeType.XmlDeclaration:
-                            case XmlNodeType.ProcessingInstruction:
-                            case XmlNodeType.Comment:
-                            case XmlNodeType.EndElement:
-                            case XmlNodeType.EndEntity:
-                                break;                            
-                        }
+                        // Remember the element so the text that follows is assigned to it.
+                        // Empty elements give no Text node, so the property keeps its current
+                        // value.
+                        case XmlNodeType.Element:
+                            nodeName = reader.Name;
+                            break;
+                        case XmlNodeType.Text:
+                            // Indentation whitespace is reported as a Whitespace node, not
+                            // Text, so it never reaches here. Text under unknown element names
+                            // is ignored by SetValue.
+                            SetValue(nodeName, reader.Value);
+                            break;
+                        case XmlNodeType.Attribute:
+                        case XmlNodeType.XmlDeclaration:
+                        case XmlNodeType.ProcessingInstruction:
+                        case XmlNodeType.Comment:
+                        case XmlNodeType.EndElement:
+                        case XmlNodeType.EndEntity:
+                            break;                            
                     }
                 }
             }
 
         }
 
-        public static void ChangeXmlValue(string path, string XmlNodePath, string attrName, string attrNameValue, string nameValue, string newValue)
+        public static void ChangeXmlValue(string path, string xmlNodePath, string attrName, string attrNameValue, string valueAttrName, string newValue)
         {
             XmlDocument doc = new XmlDocument();
             // With no resolver, DTDs and other external references in the file are not fetched
             // while loading.
             doc.XmlResolver = null;
             doc.Load(path);
-            // XmlNodePath is an XPath expression; an empty result leaves the document unchanged.
-            XmlNodeList nodes = doc.SelectNodes(XmlNodePath);
+            // xmlNodePath is an XPath expression; an empty result leaves the document unchanged.
+            XmlNodeList nodes = doc.SelectNodes(xmlNodePath);
             bool found = false;
             foreach (XmlNode xn in nodes)
             {
                 found = false;
                 foreach (XmlAttribute at in xn.Attributes)
                 {
-                    // Attributes are checked in document order, so the attribute named nameValue
+                    // Attributes are checked in document order, so the attribute named valueAttrName
                     // is changed only when it comes after the one matching attrName and
                     // attrNameValue.
                     if (at.Name.Equals(attrName) && at.Value.Equals(attrNameValue))
@@ -247,7 +240,7 @@ namespace SettingsManager
                         found = true;
                         continue;
                     }
-                    if (found && at.Name.Equals(nameValue))
+                    if (found && at.Name.Equals(valueAttrName))
                     {
                         // Clearing the flag limits each match to one change, so later attributes
                         // with the same name stay as they are.
