@@ -41,9 +41,7 @@ namespace UserPlugins.Games
                 return;
             }
 
-            var dataType = game.GameType;
-
-            if (dataType == "Flash")
+            if (game.GameType == "Flash")
             {
                 ((ServerCommunicator)Host.HospitalServer).PopularNotify("Games", "Game", game.Id);
 
@@ -58,7 +56,7 @@ namespace UserPlugins.Games
                     { "browsable", false},
                 });
             }
-            else if (dataType == "External")
+            else if (game.GameType == "External")
             {
                 Host.ShowPage(new UserPlugins.Games.Controls.ExternalGame(game));
             }

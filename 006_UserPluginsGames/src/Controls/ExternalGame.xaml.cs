@@ -55,14 +55,14 @@ namespace UserPlugins.Games.Controls
         /// The launch waits for Loaded so the control has a size and a position in the main window
         /// before the game window is placed.
         /// </summary>
-        public ExternalGame(Game g, bool fullscreen=false)
+        public ExternalGame(Game game, bool fullscreen=false)
             : this()
         {
             this.fullscreen = fullscreen;
 
             this.Loaded += (s, e) =>
             {
-                LaunchChildProcess(g.DataUrl.Url);
+                LaunchChildProcess(game.DataUrl.Url);
             };
             
 
@@ -126,12 +126,12 @@ namespace UserPlugins.Games.Controls
         {
             this._process.WaitForExit();
             
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
                 {
                     this._process.Dispose();
                     this._process = null;
                     Host.GoBack();
-                }));
+                });
             
         }
 
@@ -146,19 +146,19 @@ namespace UserPlugins.Games.Controls
 
             // Example: in fullscreen, an ActualHeight of 1000 with bars of 80 and 60 gives a
             // height of 860 at top 80. X is this control's offset inside the main window.
-            int heightSetter = (int)this.ActualHeight;
-            int topy = 0;
-            int PositionerX = Convert.ToInt32(this.TranslatePoint(new Point(0, 0), Application.Current.MainWindow).X);
+            int height = (int)this.ActualHeight;
+            int top = 0;
+            int left = Convert.ToInt32(this.TranslatePoint(new Point(0, 0), Application.Current.MainWindow).X);
             if (fullscreen)
             {
-                heightSetter -= Convert.ToInt32(((GridLength)this.FindResource("TopBarHeight")).Value) + Convert.ToInt32(((GridLength)this.FindResource("BottomBarHeight")).Value);
-                topy = Convert.ToInt32(((GridLength)this.FindResource("TopBarHeight")).Value);
+                height -= Convert.ToInt32(((GridLength)this.FindResource("TopBarHeight")).Value) + Convert.ToInt32(((GridLength)this.FindResource("BottomBarHeight")).Value);
+                top = Convert.ToInt32(((GridLength)this.FindResource("TopBarHeight")).Value);
             }
 
             SetWindowPos(this._process.MainWindowHandle, IntPtr.Zero,
-                       PositionerX, topy,
+                       left, top,
                        (int)this.ActualWidth,
-                       heightSetter,
+                       height,
                        SWP_NOZORDER | SWP_NOACTIVATE);
         }
 

@@ -159,9 +159,9 @@ namespace UserPlugins.Games.Models
             this.Game = new Game();
         }
 
-        public GameItem(Game g, int priority)
+        public GameItem(Game game, int priority)
         {
-            this.Game = g;
+            this.Game = game;
             this.Priority = priority;
         }
         [DataMember(Name = "game")]

@@ -1,5 +1,4 @@
 namespace UserPlugins.Games.Games.TicTacToe
-
 {
     using System;
     using System.Collections.ObjectModel;
@@ -19,7 +18,7 @@ namespace UserPlugins.Games.Games.TicTacToe
         /// Board grid whose buttons are currently held in cells. It changes only when
         /// FillActiveCells receives a different grid.
         /// </summary>
-        private Grid parent = null;
+        private Grid activeBoard = null;
         /// <summary>
         /// Marks placed on the current board, from 0 to 9. Reaching 9 with no line counts as a
         /// draw.
@@ -156,8 +155,7 @@ namespace UserPlugins.Games.Games.TicTacToe
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            Button caller = (Button)sender;
-            SetButtonTag(caller);
+            SetButtonTag((Button)sender);
         }
 
         /// <summary>
@@ -167,7 +165,7 @@ namespace UserPlugins.Games.Games.TicTacToe
         /// </summary>
         private void SetButtonTag(Button caller)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 if (next_x && caller.Tag == null)
                 {
@@ -193,7 +191,7 @@ namespace UserPlugins.Games.Games.TicTacToe
                     caller.Tag = "O";
                     cells_used++;
                 }
-            }));
+            });
             // CheckSymbol reads the cells array, so cells must already point at the board holding
             // caller.
             CheckWin(caller.Parent);
@@ -202,12 +200,12 @@ namespace UserPlugins.Games.Games.TicTacToe
         /// <summary>
         /// X is checked before O. On a win or a draw the count goes back to 0, AddGame locks the
         /// finished board and appends a new one, and then cells is moved to the new board. This
-        /// order is required, because AddGame disables whatever grid parent refers to at that
+        /// order is required, because AddGame disables whatever grid activeBoard refers to at that
         /// moment.
         /// </summary>
         private void CheckWin(DependencyObject parent)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 if (this.CheckSymbol(parent, "X"))
                 {
@@ -215,8 +213,8 @@ namespace UserPlugins.Games.Games.TicTacToe
                     this.AddGame(null, null);
                     MessageBox.Show("Player 'X' wins");
                     var container = activitiesControl.ItemContainerGenerator.ContainerFromIndex(TicTacToes.Count - 1);
-                    Grid par = this.FindFirstChild<Grid>((FrameworkElement)container);
-                    this.FillActiveCells(par);
+                    Grid board = this.FindFirstChild<Grid>((FrameworkElement)container);
+                    this.FillActiveCells(board);
                 }
                 else if (CheckSymbol(parent, "O"))
                 {
@@ -224,8 +222,8 @@ namespace UserPlugins.Games.Games.TicTacToe
                     this.AddGame(null, null);
                     MessageBox.Show("Player 'O' wins");
                     var container = activitiesControl.ItemContainerGenerator.ContainerFromIndex(TicTacToes.Count - 1);
-                    Grid par = this.FindFirstChild<Grid>((FrameworkElement)container);
-                    this.FillActiveCells(par);
+                    Grid board = this.FindFirstChild<Grid>((FrameworkElement)container);
+                    this.FillActiveCells(board);
                 }
                 else if (cells_used == 9)
                 {
@@ -233,10 +231,10 @@ namespace UserPlugins.Games.Games.TicTacToe
                     this.AddGame(null, null);
                     MessageBox.Show("Draw!");
                     var container = activitiesControl.ItemContainerGenerator.ContainerFromIndex(TicTacToes.Count - 1);
-                    Grid par = this.FindFirstChild<Grid>((FrameworkElement)container);
-                    this.FillActiveCells(par);
+                    Grid board = this.FindFirstChild<Grid>((FrameworkElement)container);
+                    this.FillActiveCells(board);
                 }
-            }));
+            });
         }
 
         /// <summary>
@@ -306,20 +304,20 @@ namespace UserPlugins.Games.Games.TicTacToe
         /// <summary>
         /// Rebinds only for a different grid, so passing the current board leaves cells as it is.
         /// </summary>
-        private void FillActiveCells(Grid par)
+        private void FillActiveCells(Grid board)
         {
-            if (par != this.parent)
+            if (board != this.activeBoard)
             {
-                this.cells[0, 0] = this.GetButton(par, 0, 0);
-                this.cells[0, 1] = this.GetButton(par, 0, 1);
-                this.cells[0, 2] = this.GetButton(par, 0, 2);
-                this.cells[1, 0] = this.GetButton(par, 1, 0);
-                this.cells[1, 1] = this.GetButton(par, 1, 1);
-                this.cells[1, 2] = this.GetButton(par, 1, 2);
-                this.cells[2, 0] = this.GetButton(par, 2, 0);
-                this.cells[2, 1] = this.GetButton(par, 2, 1);
-                this.cells[2, 2] = this.GetButton(par, 2, 2);
-                this.parent = par;
+                this.cells[0, 0] = this.GetButton(board, 0, 0);
+                this.cells[0, 1] = this.GetButton(board, 0, 1);
+                this.cells[0, 2] = this.GetButton(board, 0, 2);
+                this.cells[1, 0] = this.GetButton(board, 1, 0);
+                this.cells[1, 1] = this.GetButton(board, 1, 1);
+                this.cells[1, 2] = this.GetButton(board, 1, 2);
+                this.cells[2, 0] = this.GetButton(board, 2, 0);
+                this.cells[2, 1] = this.GetButton(board, 2, 1);
+                this.cells[2, 2] = this.GetButton(board, 2, 2);
+                this.activeBoard = board;
             }
         }
 
@@ -330,7 +328,7 @@ namespace UserPlugins.Games.Games.TicTacToe
         public Button GetButton(Grid grid, int row, int column)
         {
             return (Button)grid.Children.Cast<UIElement>()
-                .First(e => Grid.GetRow(e) == row && Grid.GetColumn(e) == column && Grid.GetRow(e) == row);
+                .First(e => Grid.GetRow(e) == row && Grid.GetColumn(e) == column);
 
         }
 
@@ -345,9 +343,9 @@ namespace UserPlugins.Games.Games.TicTacToe
                 for (int i = 0; i < VisualTreeHelper.GetChildrenCount(depObj); i++)
                 {
                     DependencyObject child = VisualTreeHelper.GetChild(depObj, i);
-                    if (child != null && child is T)
+                    if (child is T found)
                     {
-                        return (T)child;
+                        return found;
                     }
 
                     T childItem = FindVisualChild<T>(child);
@@ -372,16 +370,16 @@ namespace UserPlugins.Games.Games.TicTacToe
             {
                 var child = VisualTreeHelper.GetChild(element, i) as FrameworkElement;
                 frameworkElements[i] = child;
-                if (child is T)
+                if (child is T found)
                 {
-                    return (T)child;
+                    return found;
                 }
             }
             for (int i = 0; i < n; i++)
             {
                 if (frameworkElements[i] != null)
                 {
-                    T t = FindFirstChild<T>(frameworkElements[i]) as T;
+                    T t = FindFirstChild<T>(frameworkElements[i]);
                     if (t != null)
                     {
                         return t;
@@ -392,16 +390,16 @@ namespace UserPlugins.Games.Games.TicTacToe
         }
 
         /// <summary>
-        /// Must run while parent still refers to the finished board. The new board is named from
+        /// Must run while activeBoard still refers to the finished board. The new board is named from
         /// the count before adding, for example "Game 2" when one board exists.
         /// </summary>
         private void AddGame(object sender, RoutedEventArgs e)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
-                this.parent.IsHitTestVisible = false;
+                this.activeBoard.IsHitTestVisible = false;
                 TicTacToes.Add("Game " + (TicTacToes.Count + 1));
-            }));
+            });
         }
 
         public void OpenItem(ServerItem item)
@@ -416,11 +414,11 @@ namespace UserPlugins.Games.Games.TicTacToe
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            if (this.parent == null && this.activitiesControl.ItemContainerGenerator.Items.Count == 1)
+            if (this.activeBoard == null && this.activitiesControl.ItemContainerGenerator.Items.Count == 1)
             {
                 var container = activitiesControl.ItemContainerGenerator.ContainerFromIndex(0);
-                Grid par = FindFirstChild<Grid>((FrameworkElement)container);
-                FillActiveCells(par);
+                Grid board = FindFirstChild<Grid>((FrameworkElement)container);
+                FillActiveCells(board);
             }
 
         }
