@@ -76,25 +76,25 @@ namespace UserPlugins.WebBrowser
         internal static GetSettingsResponse Settings;
         public override async Task Execute()
         {
-            Host.RegisterHandler("webBrowserEngine", (oo, ee) =>
+            Host.RegisterHandler("webBrowserEngine", (sender, args) =>
             {
                 Dispatcher.Invoke(() =>
                 {
-                    var o = oo as IBrowserManager;
+                    var manager = sender as IBrowserManager;
 
-                    if (o != null)
-                        TabGenerator = o;
+                    if (manager != null)
+                        TabGenerator = manager;
                 });
             });
             
             try
             {
-                var e = await Host.HospitalServer.GetObject<GetSettingsResponse>("web/get_browser_settings/");
+                var response = await Host.HospitalServer.GetObject<GetSettingsResponse>("web/get_browser_settings/");
                 
-                if(e.Result.TabLimit > 0)
-                    Container.MaxTabs = e.Result.TabLimit;
+                if(response.Result.TabLimit > 0)
+                    Container.MaxTabs = response.Result.TabLimit;
 
-                Settings = e.Result;
+                Settings = response.Result;
                 if (StartupArgs.AllKeys.Contains("WebEngine"))
                 {
                     Settings.BrowserEngine = StartupArgs["WebEngine"];
@@ -131,12 +131,12 @@ namespace UserPlugins.WebBrowser
             try
             {
                 Container.RefreshCategories();
-                var e = await Host.HospitalServer.GetObject<List<PluginFavorites<Link>>>("get_favorites/");
-                if (!e.Success)
+                var response = await Host.HospitalServer.GetObject<List<PluginFavorites<Link>>>("get_favorites/");
+                if (!response.Success)
                     return;
-                if (e.Result.Any(o => o.Name == "WebBrowser"))
+                if (response.Result.Any(o => o.Name == "WebBrowser"))
                 {
-                    Favorites = e.Result.First(o => o.Name == "WebBrowser").Items.Cast<ServerItem>().ToList();
+                    Favorites = response.Result.First(o => o.Name == "WebBrowser").Items.Cast<ServerItem>().ToList();
                 }
             }
             catch
@@ -156,16 +156,16 @@ namespace UserPlugins.WebBrowser
             Host.UserLoggedIn += Host_UserLoggedIn;
             if (Host.User.ID != null)
                 await GetFavorites();
-            Host.RegisterHandler("web", (oo, ee) =>
+            Host.RegisterHandler("web", (sender, args) =>
             {
                 Dispatcher.Invoke(() =>
                 {
                     try
                     {
-                        var e = (string)ee["url"].ToString();
-                        var x = TabGenerator.CreateTab(e);
-                        Host.ShowPage(new BrowserFromApiCall(x, e), false);
-                        x.Navigate(e);
+                        var url = args["url"].ToString();
+                        var tab = TabGenerator.CreateTab(url);
+                        Host.ShowPage(new BrowserFromApiCall(tab, url), false);
+                        tab.Navigate(url);
                     }
                     catch
                     {
@@ -224,11 +224,11 @@ namespace UserPlugins.WebBrowser
 
         private void BrowserContainer_TabCreated(object sender, IBrowserHost e)
         {
-            e.Navigating += E_Navigating;
+            e.Navigating += Tab_Navigating;
             
         }
 
-        private void E_Navigating(object sender, NavigatingEventArgsEx e)
+        private void Tab_Navigating(object sender, NavigatingEventArgsEx e)
         {
             try
             {
@@ -263,7 +263,7 @@ namespace UserPlugins.WebBrowser
 
         private void BrowserContainer_TabClosed(object sender, IBrowserHost e)
         {
-            e.Navigating -= E_Navigating;
+            e.Navigating -= Tab_Navigating;
 
         }
 
@@ -279,7 +279,7 @@ namespace UserPlugins.WebBrowser
                         });
                     return;
                 }
-                if (Favorites.Any(mm => mm.Id == e.Id))
+                if (Favorites.Any(favorite => favorite.Id == e.Id))
                 {
                     Host.HospitalServer.FavoriteRemove("WebBrowser", e.Id);
                     e.RemoveFromFavorites();

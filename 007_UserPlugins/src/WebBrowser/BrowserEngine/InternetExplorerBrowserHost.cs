@@ -24,7 +24,7 @@ namespace UserPlugins.WebBrowser.BrowserEngine
         public static readonly DependencyProperty ThumbnailProperty = DependencyProperty.Register("Thumbnail", typeof(BitmapImage), typeof(InternetExplorerBrowserHost), new PropertyMetadata(null));
         public static readonly DependencyProperty IsNavigatingProperty = DependencyProperty.Register("IsNavigating", typeof(bool), typeof(InternetExplorerBrowserHost), new PropertyMetadata(false));
 
-        private WindowsFormsHost wfh;
+        private WindowsFormsHost formsHost;
 
         public bool CanGoBack
         {
@@ -75,49 +75,49 @@ namespace UserPlugins.WebBrowser.BrowserEngine
 	        {
 		        ScriptErrorsSuppressed = true
 	        };
-	        wfh = new WindowsFormsHost();
-	        wfh.Child = Browser;
-	        ((System.Windows.Forms.WebBrowser)Browser).DocumentTitleChanged += Browser_DocumentTitleChanged;
-	        ((System.Windows.Forms.WebBrowser)Browser).CanGoBackChanged += Browser_CanGoBackChanged;
-	        ((System.Windows.Forms.WebBrowser) Browser).CanGoForwardChanged += Browser_CanGoForwardChanged;
-	        ((System.Windows.Forms.WebBrowser) Browser).DocumentCompleted +=delegate(object oo, WebBrowserDocumentCompletedEventArgs ee)
+	        formsHost = new WindowsFormsHost();
+	        formsHost.Child = Browser;
+	        Browser.DocumentTitleChanged += Browser_DocumentTitleChanged;
+	        Browser.CanGoBackChanged += Browser_CanGoBackChanged;
+	        Browser.CanGoForwardChanged += Browser_CanGoForwardChanged;
+	        Browser.DocumentCompleted +=delegate(object sender, WebBrowserDocumentCompletedEventArgs e)
 	        {
 		        // The top document's URL is reported and IsBusy is cleared; frames are skipped, as
 		        // in Navigated. IsBusy stays true from the top-level Navigated until then.
-		        if(ee.Url?.ToString() != ((System.Windows.Forms.WebBrowser)Browser).Url?.ToString())
+		        if(e.Url?.ToString() != Browser.Url?.ToString())
 			        return;
-		        this.Navigated?.Invoke(this,ee.Url.ToString());
+		        this.Navigated?.Invoke(this,e.Url.ToString());
 				IsBusy = false;
 	        };
-	        ((System.Windows.Forms.WebBrowser) Browser).Navigated += delegate (object oo, WebBrowserNavigatedEventArgs ee)
+	        Browser.Navigated += delegate (object sender, WebBrowserNavigatedEventArgs e)
 	        {
 		        // Navigated also fires for frames. Only the navigation whose URL equals the
 		        // browser's current Url updates Url and raises UrlChanged, so frames never change
 		        // the address.
-		        if(ee.Url?.ToString() != ((System.Windows.Forms.WebBrowser)Browser).Url?.ToString())
+		        if(e.Url?.ToString() != Browser.Url?.ToString())
 			        return;
-		        Url = ((System.Windows.Forms.WebBrowser) Browser).Url?.ToString();
-		        UrlChanged?.Invoke(this, ((System.Windows.Forms.WebBrowser) Browser).Url.ToString());
+		        Url = Browser.Url?.ToString();
+		        UrlChanged?.Invoke(this, Browser.Url.ToString());
 				IsBusy = true;
 	        };
 			
-			Children.Add(wfh);
-            ((System.Windows.Forms.WebBrowser)Browser).Navigate(url);
+			Children.Add(formsHost);
+            Browser.Navigate(url);
         }
 
         private void Browser_DocumentTitleChanged(object sender, EventArgs e)
         {
-            Title = ((System.Windows.Forms.WebBrowser) Browser).DocumentTitle;
+            Title = Browser.DocumentTitle;
         }
 
         private void Browser_CanGoForwardChanged(object sender, EventArgs e)
         {
-            CanGoForward = ((System.Windows.Forms.WebBrowser)Browser).CanGoForward;
+            CanGoForward = Browser.CanGoForward;
         }
 
         private void Browser_CanGoBackChanged(object sender, EventArgs e)
         {
-            CanGoBack = ((System.Windows.Forms.WebBrowser) Browser).CanGoBack;
+            CanGoBack = Browser.CanGoBack;
         }
 
         public event EventHandler<string> UrlChanged;
@@ -166,7 +166,7 @@ namespace UserPlugins.WebBrowser.BrowserEngine
 
         public void Navigate(string url)
         {
-            ((System.Windows.Forms.WebBrowser) Browser).Navigate(url);
+            Browser.Navigate(url);
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace UserPlugins.WebBrowser.BrowserEngine
         {
 	        try
 	        {
-		        using (var bitmap = ControlSnapshot.Snapshot((wfh).Handle,800, 600))
+		        using (var bitmap = ControlSnapshot.Snapshot(formsHost.Handle,800, 600))
 		        {
 			        var ms = new System.IO.MemoryStream();
 			        bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
@@ -205,17 +205,17 @@ namespace UserPlugins.WebBrowser.BrowserEngine
         public void Dispose()
         {
             // Only the WindowsFormsHost is disposed here.
-            wfh.Dispose();
+            formsHost.Dispose();
         }
 
         public void GoBack()
         {
-            ((System.Windows.Forms.WebBrowser) Browser).GoBack();
+            Browser.GoBack();
         }
 
         public void GoForward()
         {
-            ((System.Windows.Forms.WebBrowser) Browser).GoForward();
+            Browser.GoForward();
         }
     }
 }

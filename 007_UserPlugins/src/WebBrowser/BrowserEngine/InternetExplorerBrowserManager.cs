@@ -19,9 +19,7 @@ namespace UserPlugins.WebBrowser.BrowserEngine
         public IBrowserHost CreateTab(string url = null)
         {
             // The tab runs in this process.
-            IBrowserHost host = new InternetExplorerBrowserHost(url);
-
-            return host;
+            return new InternetExplorerBrowserHost(url);
         }
     }
 }

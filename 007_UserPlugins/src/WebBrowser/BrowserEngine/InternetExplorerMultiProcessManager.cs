@@ -26,9 +26,9 @@ namespace UserPlugins.WebBrowser.BrowserEngine
         {
             // Every tab uses the same two pipe names. MaxAllowedServerInstances lets the pipes of
             // several tabs exist at once. The names must match those the helper connects to.
-            var server = new NamedPipeServerStream("PanaceaWebBrowserSync", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances) {ReadMode = PipeTransmissionMode.Byte};
-            var sendPipe = new NamedPipeServerStream("PanaceaWebBrowserAsync", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
-            sendPipe.ReadMode = PipeTransmissionMode.Byte;
+            var pipeIn = new NamedPipeServerStream("PanaceaWebBrowserSync", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances) {ReadMode = PipeTransmissionMode.Byte};
+            var pipeOut = new NamedPipeServerStream("PanaceaWebBrowserAsync", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+            pipeOut.ReadMode = PipeTransmissionMode.Byte;
 
             var process = new Process();
             var startInfo =
@@ -39,8 +39,8 @@ namespace UserPlugins.WebBrowser.BrowserEngine
             process.Start();
             process.WaitForInputIdle();
 
-            server.WaitForConnection();
-            sendPipe.WaitForConnection();
+            pipeIn.WaitForConnection();
+            pipeOut.WaitForConnection();
 
             // Exited runs on a pool thread, so the list is locked.
             lock (_processes)
@@ -48,16 +48,16 @@ namespace UserPlugins.WebBrowser.BrowserEngine
             // EnableRaisingEvents is required for Exited to fire, and the exit handler removes and
             // disposes the process.
             process.EnableRaisingEvents = true;
-            process.Exited += p_Exited;
+            process.Exited += Process_Exited;
 
-            var host = new InternetExplorerMultiProcessBrowserHost(server,sendPipe,process);
+            var host = new InternetExplorerMultiProcessBrowserHost(pipeIn,pipeOut,process);
             // With a null URL, no navigation is requested.
             if(url != null)
                 host.Navigate(url);
             return host;
         }
 
-        private void p_Exited(object sender, EventArgs e)
+        private void Process_Exited(object sender, EventArgs e)
         {
             lock (_processes)
                 _processes.Remove(sender as Process);

@@ -57,18 +57,18 @@ namespace UserPlugins.WebBrowser.BrowserEngine.UserPlugins.WebBrowserCef.Browser
                 {
                     try
                     {
-                        var obj = await ReadIn();
-                        if (obj == null) return;
-                        Console.WriteLine(obj.Method);
-                        switch (obj.Method)
+                        var message = await ReadIn();
+                        if (message == null) return;
+                        Console.WriteLine(message.Method);
+                        switch (message.Method)
                         {
                             case "ProgressChanged":
                                 // An empty argument list is replaced with a single 0.
-                                if (!((object[]) obj.Args).Any())
+                                if (!message.Args.Any())
                                 {
-                                    obj.Args = new object[] {0};
+                                    message.Args = new object[] {0};
                                 }
-                                BeginInvoke(() => OnProgressChanged(Convert.ToInt32(((object[]) obj.Args)[0])));
+                                BeginInvoke(() => OnProgressChanged(Convert.ToInt32(message.Args[0])));
                                 break;
                             case "UrlChanged":
                                 // Raises with the host's current Url; any arguments in the message
@@ -81,7 +81,7 @@ namespace UserPlugins.WebBrowser.BrowserEngine.UserPlugins.WebBrowserCef.Browser
                             case "Navigating":
                                 var args = new NavigatingEventArgsEx()
                                 {
-                                    Url = ((object[]) obj.Args)[0].ToString()
+                                    Url = message.Args[0].ToString()
                                 };
                                 Console.WriteLine("Navigating");
                                 // The answer is written even when a handler throws, since the
@@ -114,19 +114,19 @@ namespace UserPlugins.WebBrowser.BrowserEngine.UserPlugins.WebBrowserCef.Browser
                             case "Navigated":
                                 // OnNavigated makes blocking round trips on the out pipe, so the
                                 // UI thread waits for those replies.
-                                BeginInvoke(() => OnNavigated(((object[]) obj.Args)[0].ToString()));
+                                BeginInvoke(() => OnNavigated(message.Args[0].ToString()));
                                 break;
                             case "DocumentCompleted":
-                                BeginInvoke(() => OnDocumentCompleted(((object[]) obj.Args)[0].ToString()));
+                                BeginInvoke(() => OnDocumentCompleted(message.Args[0].ToString()));
                                 break;
                             case "TitleChanged":
-                                BeginInvoke(() => OnTitleChanged(((object[]) obj.Args)[0].ToString()));
+                                BeginInvoke(() => OnTitleChanged(message.Args[0].ToString()));
                                 break;
                             case "NewWindow":
-                                BeginInvoke(() => OnNewwindow(((object[]) obj.Args)[0].ToString()));
+                                BeginInvoke(() => OnNewWindow(message.Args[0].ToString()));
                                 break;
                             case "GotFocus":
-                                BeginInvoke(() => OnGotFocus(((object[]) obj.Args)[0].ToString()));
+                                BeginInvoke(() => OnGotFocus(message.Args[0].ToString()));
                                 break;
                             case "LostFocus":
                                 BeginInvoke(OnLostFocus);
@@ -134,7 +134,7 @@ namespace UserPlugins.WebBrowser.BrowserEngine.UserPlugins.WebBrowserCef.Browser
                             case "Fullscreen":
                                 // Args[0] must be a bool. A failed cast is swallowed by the
                                 // BeginInvoke wrapper, and no event is raised.
-                                BeginInvoke(() => FullscreenChanged?.Invoke(this, (bool)((object[])obj.Args)[0]));
+                                BeginInvoke(() => FullscreenChanged?.Invoke(this, (bool)message.Args[0]));
                                 break;
                         }
                     }
@@ -308,7 +308,7 @@ namespace UserPlugins.WebBrowser.BrowserEngine.UserPlugins.WebBrowserCef.Browser
         protected void OnLostFocus()
         { ElementLostFocus?.Invoke(this, new EventArgs()); }
 
-        protected void OnNewwindow(string p)
+        protected void OnNewWindow(string p)
         { NewWindow?.Invoke(this, p); }
 
         protected void OnUrlChanged(string p)
@@ -347,7 +347,7 @@ namespace UserPlugins.WebBrowser.BrowserEngine.UserPlugins.WebBrowserCef.Browser
             var result = ReadOut();
             Console.WriteLine("readprop");
 
-            return (T)Convert.ChangeType(((object[])result.Args)[0], typeof(T));
+            return (T)Convert.ChangeType(result.Args[0], typeof(T));
         }
 
         /// <summary>
@@ -544,11 +544,11 @@ namespace UserPlugins.WebBrowser.BrowserEngine.UserPlugins.WebBrowserCef.Browser
             }
             // Swaps the popup style for the child style before reparenting, e.g. 0x80CF0000
             // becomes 0x40CF0000.
-            var unchecked_value   = GetWindowLong(Process.MainWindowHandle, GWL_STYLE);
-            unchecked_value &= ~WS_POPUP;
-            unchecked_value |= WS_CHILD;
+            var style = GetWindowLong(Process.MainWindowHandle, GWL_STYLE);
+            style &= ~WS_POPUP;
+            style |= WS_CHILD;
 
-            SetWindowLong(Process.MainWindowHandle, GWL_STYLE, unchecked_value);
+            SetWindowLong(Process.MainWindowHandle, GWL_STYLE, style);
             SetParent(Process.MainWindowHandle, hwndParent.Handle);
 
             return new System.Runtime.InteropServices.HandleRef(this, Process.MainWindowHandle);
