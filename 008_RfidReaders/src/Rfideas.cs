@@ -25,7 +25,7 @@ namespace RfidReaders
                 {
                 }
             }
-    }
+        }
 
         public bool HasStarted { get; set; } = false;
 
@@ -40,7 +40,7 @@ namespace RfidReaders
             Task.Factory.StartNew(async () =>
             {
                 int sleep = 550;
-                string c = "";
+                string id = "";
                 string prevUniqueId = null;
                 while (true)
                 {
@@ -55,22 +55,22 @@ namespace RfidReaders
                             int length;
                             if ((length = pcProxDLLAPI.getActiveID(255)) > 0)
                             {
-                                c = "";
+                                id = "";
                                 // The reader gives the ID length in bits. For example, 26 bits
                                 // gives 3 bytes and 6 hex characters; leftover bits are dropped.
                                 for (short i = 0; i < length / 8; i++)
                                 {
-                                    c += pcProxDLLAPI.getActiveID_byte(i).ToString("X2");
+                                    id += pcProxDLLAPI.getActiveID_byte(i).ToString("X2");
                                 }
 
                                 // A card is reported only when its ID changes, so a card held on
                                 // the reader is reported once.
-                                if (c != prevUniqueId)
+                                if (id != prevUniqueId)
                                 {
-                                   OnCardConnected(c);
+                                   OnCardConnected(id);
                                 }
 
-                                prevUniqueId = c;
+                                prevUniqueId = id;
                             }
                             else
                             {
