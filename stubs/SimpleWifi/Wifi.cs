@@ -71,10 +71,6 @@ namespace SimpleWifi
 
         public bool IsPasswordRequired => _accessPoint.IsSecure;
 
-        public bool IsUsernameRequired => false;
-
-        public bool IsDomainSupported => false;
-
         public string Password { get; set; }
     }
 }

@@ -46,8 +46,7 @@ namespace SystemSetup
                 // and restarts, so the network steps are skipped.
                 if (Environment.MachineName.Equals("IMAGE"))
                 {
-                    ChangeComputerName changeComputerName;
-                    changeComputerName = new ChangeComputerName();
+                    var changeComputerName = new ChangeComputerName();
                     ShowKeyboard();
                     changeComputerName.ShowDialog();
                     HideKeyboard();

@@ -25,7 +25,7 @@ namespace SystemSetup
                 try
                 {
                     var reply = ping.Send(Google);
-                    return (reply != null && reply.Status == IPStatus.Success) ? true : false;
+                    return reply != null && reply.Status == IPStatus.Success;
                 }
                 catch (PingException)
                 {

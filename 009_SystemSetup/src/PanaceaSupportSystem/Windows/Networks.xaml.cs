@@ -32,12 +32,12 @@ namespace PanaceaSupportSystem.Windows
 			}
 		}
 
-		private void Button2_Click(object sender, RoutedEventArgs e)
+		private void CloseButton_Click(object sender, RoutedEventArgs e)
 		{
 			Close();
 		}
 
-		private void Button_Click(object sender, RoutedEventArgs e)
+		private void ConnectButton_Click(object sender, RoutedEventArgs e)
 		{
 			LoadGrid.Visibility = Visibility.Visible;
 			try
@@ -51,9 +51,7 @@ namespace PanaceaSupportSystem.Windows
 
 				if (authRequest.IsPasswordRequired)
 				{
-					var passw = authRequest.IsUsernameRequired;
 					authRequest.Password = pass.Text;
-					var domain = authRequest.IsDomainSupported;
 				}
 
 #pragma warning disable 4014
@@ -96,7 +94,7 @@ namespace PanaceaSupportSystem.Windows
 
 		private void Ssids_OnSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
 		{
-			Hide2.Visibility = Hide1.Visibility = ssids.SelectedItem == null ? Visibility.Collapsed : Visibility.Visible;
+			ConnectButton.Visibility = PasswordPanel.Visibility = ssids.SelectedItem == null ? Visibility.Collapsed : Visibility.Visible;
 		}
     }
 }

@@ -17,12 +17,12 @@ namespace SystemSetup.Windows
 			txt.SelectAll();
 		}
 
-		private void Button2_Click(object sender, RoutedEventArgs e)
+		private void CancelButton_Click(object sender, RoutedEventArgs e)
 		{
 			Close();
 		}
 
-		private async void Button_Click(object sender, RoutedEventArgs e)
+		private async void OkButton_Click(object sender, RoutedEventArgs e)
 		{
 			try
 			{
@@ -33,18 +33,18 @@ namespace SystemSetup.Windows
 				if (!string.IsNullOrEmpty(info.HospitalServer))
 				{
 					var uri = new Uri(new Uri(info.HospitalServer), "/api/" + Common.GetMacAddress() + "/test/0/set_terminal_name/");
-					var request1 = (HttpWebRequest)HttpWebRequest.Create(uri);
-					request1.Method = "POST";
+					var request = (HttpWebRequest)HttpWebRequest.Create(uri);
+					request.Method = "POST";
 
-					request1.AllowAutoRedirect = false;
-					request1.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
-					request1.ContentType = "application/x-www-form-urlencoded";
-					using (StreamWriter sw = new StreamWriter(request1.GetRequestStream()))
+					request.AllowAutoRedirect = false;
+					request.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
+					request.ContentType = "application/x-www-form-urlencoded";
+					using (StreamWriter sw = new StreamWriter(request.GetRequestStream()))
 					{
 						sw.Write("name=" + WebUtility.UrlEncode(txt.Text));
 						sw.Flush();
 					}
-					using (var response = await request1.GetResponseAsync())
+					using (var response = await request.GetResponseAsync())
 					{
 						using (var sr = new StreamReader(response.GetResponseStream()))
 						{

@@ -22,12 +22,12 @@ namespace SystemSetup.Windows
 				txt.Text = File.ReadAllText(_path);
 		}
 
-		private void Button2_Click(object sender, RoutedEventArgs e)
+		private void CancelButton_Click(object sender, RoutedEventArgs e)
 		{
 			Close();
 		}
 
-		private void Button_Click(object sender, RoutedEventArgs e)
+		private void OkButton_Click(object sender, RoutedEventArgs e)
 		{
 			try
 			{

@@ -18,12 +18,12 @@ namespace SystemSetup.Windows
 			txt.SelectAll();
 		}
 
-		private void Button2_Click(object sender, RoutedEventArgs e)
+		private void CancelButton_Click(object sender, RoutedEventArgs e)
 		{
 			Close();
 		}
 
-		private void Button_Click(object sender, RoutedEventArgs e)
+		private void OkButton_Click(object sender, RoutedEventArgs e)
 		{
 			_generalInfo.ManagementServer = txt.Text;
 			PanaceaRegistry.SetManagementServer(txt.Text);

@@ -55,12 +55,12 @@ namespace SystemSetup.Windows
 			Add("Headphone: " + HardwareControl.HeadphoneAttached + ", microphone: " + HardwareControl.ExternalMicrophoneAttached);
 		}
 
-		private void Button2_Click(object sender, RoutedEventArgs e)
+		private void CancelButton_Click(object sender, RoutedEventArgs e)
 		{
 			Close();
 		}
 
-		private void Button_Click(object sender, RoutedEventArgs e)
+		private void OkButton_Click(object sender, RoutedEventArgs e)
 		{
 			Close();
 		}

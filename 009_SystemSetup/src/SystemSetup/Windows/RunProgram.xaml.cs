@@ -12,12 +12,12 @@ namespace SystemSetup.Windows
 			InitializeComponent();
 		}
 
-		private void Button2_Click(object sender, RoutedEventArgs e)
+		private void CancelButton_Click(object sender, RoutedEventArgs e)
 		{
 			Close();
 		}
 
-		private void Button_Click(object sender, RoutedEventArgs e)
+		private void OkButton_Click(object sender, RoutedEventArgs e)
 		{
 			try
 			{

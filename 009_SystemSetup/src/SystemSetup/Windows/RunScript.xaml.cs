@@ -23,12 +23,12 @@ namespace SystemSetup.Windows
 				scripts.ItemsSource = Directory.GetFiles(path).Select(Path.GetFileName).OrderBy(n => n).ToList();
 		}
 
-		private void Button2_Click(object sender, RoutedEventArgs e)
+		private void CancelButton_Click(object sender, RoutedEventArgs e)
 		{
 			Close();
 		}
 
-		private void Button_Click(object sender, RoutedEventArgs e)
+		private void OkButton_Click(object sender, RoutedEventArgs e)
 		{
 			if (scripts.SelectedItem == null)
 				return;
