@@ -11,43 +11,43 @@ namespace Hardware
     {
         private HardwareStatus _handsetState;
         private HardwareStatus _ledState;
-        private SerialPort sp;
+        private SerialPort port;
 
         public Task Init(string model)
         {
-            sp = new SerialPort("COM6");
-            sp.BaudRate = 9600;
-            sp.Parity = Parity.Even;
-            sp.DataBits = 8;
-            sp.Handshake = Handshake.RequestToSend;
+            port = new SerialPort("COM6");
+            port.BaudRate = 9600;
+            port.Parity = Parity.Even;
+            port.DataBits = 8;
+            port.Handshake = Handshake.RequestToSend;
             
             // SerialPort raises DataReceived on a worker thread, so HandsetStateChanged
             // subscribers run on that thread.
-            sp.DataReceived += (oo, ee) =>
+            port.DataReceived += (sender, e) =>
             {
                 // A frame that arrives in pieces is read once all eight bytes are buffered.
-                if (sp.BytesToRead < 8)
+                if (port.BytesToRead < 8)
                     return;
-                var b = new byte[8];
-                sp.Read(b, 0, 8);
-                StringBuilder s = new StringBuilder();
-                for (int i = 0; i < b.Length; i++)
+                var frame = new byte[8];
+                port.Read(frame, 0, 8);
+                StringBuilder hex = new StringBuilder();
+                for (int i = 0; i < frame.Length; i++)
                 {
-                    s.Append(b[i].ToString("X2"));
+                    hex.Append(frame[i].ToString("X2"));
                 }
 
                 // Each byte is two uppercase hex digits. Only these two 8-byte frames change
                 // state; any other frame is ignored, and a repeated frame re-sends its reply and
                 // raises the event again.
-                if (s.ToString() == "1B420200005F0D00")
+                if (hex.ToString() == "1B420200005F0D00")
                 {
-                    sp.Write(new byte[] { 0x1B, 0x42, 0x0A, 0x81, 0xC0, 0xA8, 0x0D }, 0, 7);
+                    port.Write(new byte[] { 0x1B, 0x42, 0x0A, 0x81, 0xC0, 0xA8, 0x0D }, 0, 7);
                     _handsetState = HardwareStatus.On;
                     OnHandsetStateChanged();
                 }
-                else if (s.ToString() == "1B42020100600D00")
+                else if (hex.ToString() == "1B42020100600D00")
                 {
-                    sp.Write(new byte[] { 0x1B, 0x42, 0x0A, 0x81, 0x03, 0xEB, 0x0D }, 0, 7);
+                    port.Write(new byte[] { 0x1B, 0x42, 0x0A, 0x81, 0x03, 0xEB, 0x0D }, 0, 7);
                     _handsetState = HardwareStatus.Off;
                     OnHandsetStateChanged();
                     
@@ -55,13 +55,13 @@ namespace Hardware
 
             };
            
-            sp.ReadTimeout = 400;
-            sp.WriteTimeout = 400;
+            port.ReadTimeout = 400;
+            port.WriteTimeout = 400;
             try
             {
                 // If opening fails, Init still completes, LED writes fail inside their own catch,
                 // and handset changes are never reported.
-                sp.Open();
+                port.Open();
             }
             catch (Exception e)
             { }
@@ -84,7 +84,7 @@ namespace Hardware
                     _ledState = HardwareStatus.On;
                     try
                     {
-                        sp.Write(new byte[] { 0x1B, 0x42, 0x04, 0x00, 0x00, 0x61, 0x0D }, 0, 7);
+                        port.Write(new byte[] { 0x1B, 0x42, 0x04, 0x00, 0x00, 0x61, 0x0D }, 0, 7);
                     }
                     catch (Exception e)
                     {
@@ -95,7 +95,7 @@ namespace Hardware
                     _ledState = HardwareStatus.Off;
                     try
                     {
-                        sp.Write(new byte[] { 0x1B, 0x42, 0x04, 0x01, 0x01, 0x63, 0x0D }, 0, 7);
+                        port.Write(new byte[] { 0x1B, 0x42, 0x04, 0x01, 0x01, 0x63, 0x0D }, 0, 7);
                     }
                     catch (Exception e)
                     {
@@ -161,9 +161,9 @@ namespace Hardware
 
         public void Stop()
         {
-            // Requires Init first; sp is null until then.
-            sp.Close();
-            sp.Dispose();
+            // Requires Init first; port is null until then.
+            port.Close();
+            port.Dispose();
         }
 
         public void SimulateHandsetState(PanaceaLib.Hardware.HardwareStatus status)
