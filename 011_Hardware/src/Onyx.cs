@@ -47,11 +47,11 @@ namespace Hardware
         {
             if (status == HardwareStatus.Off)
             {
-                onyxSetLCDBacklight(this.ptr, false);
+                onyxSetLCDBacklight(this.sdkHandle, false);
             }
             else
             {
-                onyxSetLCDBacklight(this.ptr, true);
+                onyxSetLCDBacklight(this.sdkHandle, true);
             }
         }
 
@@ -65,7 +65,7 @@ namespace Hardware
 
         public void Stop()
         {
-            this.t.Stop();
+            this.pollTimer.Stop();
             onyxSdkClose();
         }
 
@@ -89,27 +89,27 @@ namespace Hardware
             }
             try
             {
-                this.ptr = onyxSdkOpen();
+                this.sdkHandle = onyxSdkOpen();
                 // Polling starts only when the SDK returned a non-zero handle; otherwise Init
                 // still completes and logs nothing.
-                if (IntPtr.Zero != this.ptr)
+                if (IntPtr.Zero != this.sdkHandle)
                 {
-                    this.t.Interval = 200.0;
+                    this.pollTimer.Interval = 200.0;
                     // Runs on a thread-pool thread every 200 ms, so both events are raised off the
                     // caller's thread, always with a null sender.
-                    this.t.Elapsed += (oo, ee) =>
+                    this.pollTimer.Elapsed += (sender, e) =>
                     {
-                        bool hookEn = onyxGetHookEn(this.ptr);
-                        if (hookEn != this.prevState)
+                        bool hookEn = onyxGetHookEn(this.sdkHandle);
+                        if (hookEn != this.prevHookState)
                         {
-                            this.prevState = hookEn;
+                            this.prevHookState = hookEn;
                             // Exceptions thrown by HandsetStateChanged subscribers are swallowed
                             // here so the poll keeps running.
                             try
                             {
                                 // The mapping is inverted: a false hook reading means the handset
                                 // is On, and true means Off.
-                                if (!this.prevState)
+                                if (!this.prevHookState)
                                 {
                                     this._handsetState = HardwareStatus.On;
                                 }
@@ -123,7 +123,7 @@ namespace Hardware
                             {
                             }
                         }
-                        bool pressed = onyxGetLCDOnOffButton(this.ptr);
+                        bool pressed = onyxGetLCDOnOffButton(this.sdkHandle);
                         if (pressed != this.prevLcdState)
                         {
                             this.prevLcdState = pressed;
@@ -138,7 +138,7 @@ namespace Hardware
                             this.OnLcdButtonPress();
                         }
                     };
-                    this.t.Start();
+                    this.pollTimer.Start();
                 }
             }
             catch (Exception exception)
@@ -209,11 +209,11 @@ namespace Hardware
                 // Any value other than Off switches the LED on, and the value is stored as given.
                 if (value == HardwareStatus.Off)
                 {
-                    onyxSetPhoneLED(this.ptr, false);
+                    onyxSetPhoneLED(this.sdkHandle, false);
                 }
                 else
                 {
-                    onyxSetPhoneLED(this.ptr, true);
+                    onyxSetPhoneLED(this.sdkHandle, true);
                 }
                 this._ledState = value;
             }
@@ -221,7 +221,7 @@ namespace Hardware
 
         public bool SpeakersDisabled { get; set; }
 
-        private readonly Timer t = new Timer();
+        private readonly Timer pollTimer = new Timer();
         private HardwareStatus _handsetState = HardwareStatus.Off;
         private HardwareStatus _ledState = HardwareStatus.Off;
         private HardwareStatus _lcdButtonState = HardwareStatus.Off;
@@ -229,12 +229,12 @@ namespace Hardware
         /// Starts false, so a first poll reading false raises no handset event and HandsetState
         /// stays Off until the hook reading changes.
         /// </summary>
-        private bool prevState;
+        private bool prevHookState;
         /// <summary>
         /// Starts as null, so the first poll always differs from it and raises LcdButtonChange once
         /// with the current button state.
         /// </summary>
         private bool? prevLcdState;
-        private IntPtr ptr;
+        private IntPtr sdkHandle;
     }
 }
