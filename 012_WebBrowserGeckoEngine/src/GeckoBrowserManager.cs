@@ -38,11 +38,11 @@ namespace WebBrowserGeckoEngine
             //Clean temporary downloads
             string tmpFolder = Path.Combine(Host.GetPluginDirectory("WebBrowserGeckoEngine"), "pdfjs", "tmp");
             if (!Directory.Exists(tmpFolder)) return;
-            foreach (string f in Directory.GetFiles(tmpFolder))
+            foreach (string file in Directory.GetFiles(tmpFolder))
             {
                 try
                 {
-                    File.Delete(f);
+                    File.Delete(file);
                 }
                 catch { }
             }
@@ -60,14 +60,14 @@ namespace WebBrowserGeckoEngine
         {
             UntrustedDomains = new List<string>();
 
-            string profile_s = Utils.Path() + "telverix-plugins\\" + Path.Combine("WebBrowserGeckoEngine", "UserData");
-            if (!Directory.Exists(profile_s)) { Directory.CreateDirectory(profile_s); }
-            Xpcom.ProfileDirectory = profile_s;
+            string profileDirectory = Utils.Path() + "telverix-plugins\\" + Path.Combine("WebBrowserGeckoEngine", "UserData");
+            if (!Directory.Exists(profileDirectory)) { Directory.CreateDirectory(profileDirectory); }
+            Xpcom.ProfileDirectory = profileDirectory;
             Xpcom.Initialize(Utils.Path() + "telverix-plugins\\" + Path.Combine("WebBrowserGeckoEngine", "xulrunner"));
 
             // Set useragent
-            string geckoUser = "Mozilla/5.0 (Windows NT 6.1; rv:46.0) Gecko/20100101 Firefox/46.0";
-            GeckoPreferences.Default["general.useragent.override"] = geckoUser;
+            string userAgent = "Mozilla/5.0 (Windows NT 6.1; rv:46.0) Gecko/20100101 Firefox/46.0";
+            GeckoPreferences.Default["general.useragent.override"] = userAgent;
 
             // Full screen
             GeckoPreferences.Default["extensions.blocklist.enabled"] = false;
@@ -132,11 +132,11 @@ namespace WebBrowserGeckoEngine
             // Pdf
             GeckoPreferences.User["plugin.disable_full_page_plugin_for_types"] = "application/pdf";
 
-            CertOverrideService.GetService().ValidityOverride += WebBrowserPage_ValidityOverride;
+            CertOverrideService.GetService().ValidityOverride += CertOverrideService_ValidityOverride;
 
             _pdfServer = new PdfHTTPServer(System.IO.Path.Combine(Host.GetPluginDirectory("WebBrowserGeckoEngine"), "pdfjs"), 8182);
 
-            Application.Current.Exit += ((oo, ee) =>
+            Application.Current.Exit += ((sender, args) =>
             {
                 if (Xpcom.IsInitialized)
                 {
@@ -164,7 +164,7 @@ namespace WebBrowserGeckoEngine
 
         }
 
-        private static void WebBrowserPage_ValidityOverride(object sender, CertOverrideEventArgs e)
+        private static void CertOverrideService_ValidityOverride(object sender, CertOverrideEventArgs e)
         {
             if (CertOverrideService.GetService().HasMatchingOverride(new Uri("https://" + e.Host + ":" + e.Port),
                 e.Certificate))
@@ -186,15 +186,15 @@ namespace WebBrowserGeckoEngine
             {
                 try
                 {
-                    nsACString ns = new nsACString();
-                    e.Mime.GetMIMETypeAttribute(ns);
-                    if (ns.ToString() != @"application/pdf")
+                    nsACString mimeType = new nsACString();
+                    e.Mime.GetMIMETypeAttribute(mimeType);
+                    if (mimeType.ToString() != @"application/pdf")
                     {
                         Host.ThemeManager.Toast(new Translator("WebBrowserCef").Translate("File downloads are not allowed."), 5000);
                         return;
                     }
-                    System.Console.WriteLine(ns);
-                    var givenURL = IOService.CreateNsIUri(e.Url);
+                    System.Console.WriteLine(mimeType);
+                    var sourceUri = IOService.CreateNsIUri(e.Url);
 
                     string tmpFolder = Path.Combine(Host.GetPluginDirectory("WebBrowserGeckoEngine"), "pdfjs", "tmp");
                     if (!Directory.Exists(tmpFolder))
@@ -212,29 +212,27 @@ namespace WebBrowserGeckoEngine
                     var destinationUri = IOService.CreateNsIUri(new Uri(savePath).AbsoluteUri);
 
                     var fileName = new nsAString(Path.GetFileName(savePath));
-                    var obj5 = Xpcom.CreateInstance<nsIWebBrowserPersist>("@mozilla.org/embedding/browser/nsWebBrowserPersist;1");
-                    nsIDownloadManager dm = null;
-
-                    dm = Xpcom.CreateInstance<nsIDownloadManager>("@mozilla.org/download-manager;1");
+                    var persist = Xpcom.CreateInstance<nsIWebBrowserPersist>("@mozilla.org/embedding/browser/nsWebBrowserPersist;1");
+                    var downloadManager = Xpcom.CreateInstance<nsIDownloadManager>("@mozilla.org/download-manager;1");
                     if (download != null)
                     {
                         download.Cancel();
                         download = null;
                     }
-                    download = dm.AddDownload(0, givenURL, destinationUri, fileName, e.Mime, 0, null, obj5 as nsICancelable, false);
+                    download = downloadManager.AddDownload(0, sourceUri, destinationUri, fileName, e.Mime, 0, null, persist as nsICancelable, false);
 
                     if (download != null)
                     {
-                        obj5.SetPersistFlagsAttribute(0x4022);
-                        obj5.SetProgressListenerAttribute(download);
-                        obj5.SaveURI(givenURL, null, null, null, null, destinationUri as nsISupports, null);
+                        persist.SetPersistFlagsAttribute(0x4022);
+                        persist.SetProgressListenerAttribute(download);
+                        persist.SaveURI(sourceUri, null, null, null, null, destinationUri as nsISupports, null);
                     }
                     bool cancelled = false;
                     Host.ThemeManager.Toast(new Translator("WebBrowserCef").Translate("Download started"), 5000);
                     await Task.Run(async () =>
                     {
-                        int prog = 0;
-                        while (prog < 100 && !cancelled)
+                        int progress = 0;
+                        while (progress < 100 && !cancelled)
                         {
                             await Task.Delay(250);
                             Application.Current.Dispatcher.Invoke(() =>
@@ -248,7 +246,7 @@ namespace WebBrowserGeckoEngine
                                         break;
                                     case 1:
                                         // Finished, also when the server gave no length and the percentage stays -1.
-                                        prog = 100;
+                                        progress = 100;
                                         return;
                                     default:
                                         Host.Logger.Error(this, "download cancelled" + state);
@@ -257,7 +255,7 @@ namespace WebBrowserGeckoEngine
                                 }
                                 
 
-                                prog = download.GetPercentCompleteAttribute();
+                                progress = download.GetPercentCompleteAttribute();
                             });
                         }
                     });
