@@ -41,7 +41,7 @@ namespace Melvorix.Hardware
         /// Starts as Unknown so the first poll raises HandsetHookStateChanged with the board's
         /// actual hook state, unless the board itself reports Unknown.
         /// </summary>
-        private static HandsetStates _currenthandsetState;
+        private static HandsetStates _currentHandsetState;
         /// <summary>
         /// Null start values make the first poll raise AudioJackSense, because a lifted comparison
         /// of null with true or false is always unequal.
@@ -103,7 +103,7 @@ namespace Melvorix.Hardware
         /// </summary>
         static HardwareControl()
         {
-            _currenthandsetState = HandsetStates.Unknown;
+            _currentHandsetState = HandsetStates.Unknown;
             _currentAudioJackSenseState = null;
             _currentMicJackSenseState = null;
 
@@ -283,10 +283,10 @@ namespace Melvorix.Hardware
 
             // Reads the hook once; that value is compared, stored and reported.
             var handsetHook = _currentBoard.HandsetHook;
-            if (_currenthandsetState != handsetHook)
+            if (_currentHandsetState != handsetHook)
             {
-                _currenthandsetState = handsetHook;
-                OnHandsetStateChanged(new HandsetHookStateChangedEventArgs(_currenthandsetState));
+                _currentHandsetState = handsetHook;
+                OnHandsetStateChanged(new HandsetHookStateChangedEventArgs(_currentHandsetState));
             }
 
             // test for a change in jack sense states

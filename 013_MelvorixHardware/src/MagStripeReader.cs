@@ -118,10 +118,10 @@ namespace Melvorix.Hardware
         /// <param name="e">Provides the base for the class <see cref="ErrorReceivedEventArgs"/></param>
         protected void OnErrorReceived(ErrorReceivedEventArgs e)
         {
-            EventHandler<ErrorReceivedEventArgs> erf = ErrorReceived;
-            if (erf != null)
+            EventHandler<ErrorReceivedEventArgs> handler = ErrorReceived;
+            if (handler != null)
             {
-                erf(this, e);
+                handler(this, e);
             }
         }
 
@@ -131,11 +131,11 @@ namespace Melvorix.Hardware
         /// <param name="e"><see cref="DataReceivedEventArgs"/> that contains magnetic stripe reader data.</param>
         protected void OnDataReceived(DataReceivedEventArgs e)
         {
-            EventHandler<DataReceivedEventArgs> dre = DataReceived;
+            EventHandler<DataReceivedEventArgs> handler = DataReceived;
 
-            if (dre != null)
+            if (handler != null)
             {
-                dre(this, e);
+                handler(this, e);
             }
         }
 

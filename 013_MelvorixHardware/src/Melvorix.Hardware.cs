@@ -590,7 +590,7 @@ namespace Melvorix.Hardware
                 case ScannerModels.OpticonMDL2000: // MDL2000
                     try
                     {
-                        byte[] endBytes = { (byte)0x0D }; // Discard the CR code of the Opticon.
+                        byte[] endBytes = { EndCode }; // Discard the CR code of the Opticon.
                         // ReadTo returns the text before CR and consumes the CR. With ReadTimeout
                         // -1 it waits until a CR arrives. Any exception ends the handler without
                         // raising DataReceived.
@@ -664,7 +664,7 @@ namespace Melvorix.Hardware
                                 string data = Encoding.ASCII.GetString(m_dataBuffer.ToArray(), 0, m_dataBuffer.Count);
 
                                 OnDataReceived(new DataReceivedEventArgs("Data [HEX]: " + sb.ToString()));
-                                OnDataReceived(new DataReceivedEventArgs("Data [ASCII]: " + data.ToString()));
+                                OnDataReceived(new DataReceivedEventArgs("Data [ASCII]: " + data));
                             }
 
                             // Residual data needs to be discarded.

@@ -232,15 +232,15 @@ namespace Melvorix.Hardware
             }
             set
             {
-                bool success = false;
+                bool bitValue = false;
 
                 switch (value)
                 {
                     case PowerStates.On:
-                        success = true;
+                        bitValue = true;
                         break;
                     case PowerStates.Off:
-                        success = false;
+                        bitValue = false;
                         break;
                     default:
                         // Only On and Off can be written, and any other value throws before the
@@ -249,7 +249,7 @@ namespace Melvorix.Hardware
                         throw new InvalidOperationException("Cannot assign value other than ON/OFF");
                 }
 
-                SetIoPortBitValue(IO_PORT_1, (int)IoPort1BitIndex.EXT_AUD, success);
+                SetIoPortBitValue(IO_PORT_1, (int)IoPort1BitIndex.EXT_AUD, bitValue);
             }
         }
 
@@ -273,21 +273,21 @@ namespace Melvorix.Hardware
             }
             set
             {
-                bool success = false;
+                bool bitValue = false;
 
                 switch (value)
                 {
                     case PowerStates.On:
-                        success = true;
+                        bitValue = true;
                         break;
                     case PowerStates.Off:
-                        success = false;
+                        bitValue = false;
                         break;
                     default:
                         throw new InvalidOperationException("Cannot assign value other than ON/OFF");
                 }
 
-                SetIoPortBitValue(IO_PORT_1, (int)IoPort1BitIndex.SPEAKER, success);
+                SetIoPortBitValue(IO_PORT_1, (int)IoPort1BitIndex.SPEAKER, bitValue);
             }
         }
 
@@ -311,21 +311,21 @@ namespace Melvorix.Hardware
             }
             set
             {
-                bool success = false;
+                bool bitValue = false;
 
                 switch (value)
                 {
                     case PowerStates.On:
-                        success = true;
+                        bitValue = true;
                         break;
                     case PowerStates.Off:
-                        success = false;
+                        bitValue = false;
                         break;
                     default:
                         throw new InvalidOperationException("Cannot assign value other than ON/OFF");
                 }
 
-                SetIoPortBitValue(IO_PORT_1, (int)IoPort1BitIndex.HANDSET, success);
+                SetIoPortBitValue(IO_PORT_1, (int)IoPort1BitIndex.HANDSET, bitValue);
             }
         }
 
@@ -349,21 +349,21 @@ namespace Melvorix.Hardware
             }
             set
             {
-                bool success = false;
+                bool bitValue = false;
 
                 switch (value)
                 {
                     case PowerStates.On:
-                        success = true;
+                        bitValue = true;
                         break;
                     case PowerStates.Off:
-                        success = false;
+                        bitValue = false;
                         break;
                     default:
                         throw new InvalidOperationException("Cannot assign value other than ON/OFF");
                 }
 
-                SetIoPortBitValue(IO_PORT_1, (int)IoPort1BitIndex.BUZZER, success);
+                SetIoPortBitValue(IO_PORT_1, (int)IoPort1BitIndex.BUZZER, bitValue);
             }
         }
 
@@ -387,21 +387,21 @@ namespace Melvorix.Hardware
             }
             set
             {
-                bool success = false;
+                bool bitValue = false;
 
                 switch (value)
                 {
                     case PowerStates.On:
-                        success = true;
+                        bitValue = true;
                         break;
                     case PowerStates.Off:
-                        success = false;
+                        bitValue = false;
                         break;
                     default:
                         throw new InvalidOperationException("Cannot assign value other than ON/OFF");
                 }
 
-                SetIoPortBitValue(IO_PORT_1, (int)IoPort1BitIndex.BUZ_MUTE, success);
+                SetIoPortBitValue(IO_PORT_1, (int)IoPort1BitIndex.BUZ_MUTE, bitValue);
             }
         }
 
@@ -426,21 +426,21 @@ namespace Melvorix.Hardware
             }
             set
             {
-                bool success = false;
+                bool bitValue = false;
 
                 switch (value)
                 {
                     case LevelStates.High:
-                        success = true;
+                        bitValue = true;
                         break;
                     case LevelStates.Low:
-                        success = false;
+                        bitValue = false;
                         break;
                     default:
                         throw new InvalidOperationException("Cannot assign value other than ON/OFF");
                 }
 
-                SetIoPortBitValue(IO_PORT_1, (int)IoPort1BitIndex.BUZ_LEVEL, success);
+                SetIoPortBitValue(IO_PORT_1, (int)IoPort1BitIndex.BUZ_LEVEL, bitValue);
             }
         }
 
@@ -466,21 +466,21 @@ namespace Melvorix.Hardware
             }
             set
             {
-                bool success = false;
+                bool bitValue = false;
 
                 switch (value)
                 {
                     case HandsetStates.OnHook:
-                        success = true;
+                        bitValue = true;
                         break;
                     case HandsetStates.OffHook:
-                        success = false;
+                        bitValue = false;
                         break;
                     default:
                         throw new InvalidOperationException("Cannot assign value other than ON/OFF");
                 }
 
-                SetIoPortBitValue(IO_PORT_1, (int)IoPort1BitIndex.PSTN_HOOK, success);
+                SetIoPortBitValue(IO_PORT_1, (int)IoPort1BitIndex.PSTN_HOOK, bitValue);
             }
         }
 
@@ -508,21 +508,21 @@ namespace Melvorix.Hardware
             }
             set
             {
-                bool success = false;
+                bool bitValue = false;
 
                 switch (value)
                 {
                     case PowerStates.On:
-                        success = true;
+                        bitValue = true;
                         break;
                     case PowerStates.Off:
-                        success = false;
+                        bitValue = false;
                         break;
                     default:
                         throw new InvalidOperationException("Cannot assign value other than ON/OFF");
                 }
 
-                SetIoPortBitValue(IO_PORT_2, (int)IoPort2BitIndex.BAR_SCAN, success);
+                SetIoPortBitValue(IO_PORT_2, (int)IoPort2BitIndex.BAR_SCAN, bitValue);
             }
         }
 
@@ -547,21 +547,21 @@ namespace Melvorix.Hardware
             }
             set
             {
-                bool success = false;
+                bool bitValue = false;
 
                 switch (value)
                 {
                     case PowerStates.On:
-                        success = true;
+                        bitValue = true;
                         break;
                     case PowerStates.Off:
-                        success = false;
+                        bitValue = false;
                         break;
                     default:
                         throw new InvalidOperationException("Cannot assign value other than ON/OFF");
                 }
 
-                SetIoPortBitValue(IO_PORT_2, (int)IoPort2BitIndex.IPS_MIC_MUTE, success);
+                SetIoPortBitValue(IO_PORT_2, (int)IoPort2BitIndex.IPS_MIC_MUTE, bitValue);
             }
         }
 
@@ -585,21 +585,21 @@ namespace Melvorix.Hardware
             }
             set
             {
-                bool success = false;
+                bool bitValue = false;
 
                 switch (value)
                 {
                     case PowerStates.On:
-                        success = true;
+                        bitValue = true;
                         break;
                     case PowerStates.Off:
-                        success = false;
+                        bitValue = false;
                         break;
                     default:
                         throw new InvalidOperationException("Cannot assign value other than ON/OFF");
                 }
 
-                SetIoPortBitValue(IO_PORT_2, (int)IoPort2BitIndex.IPS_ENABLE, success);
+                SetIoPortBitValue(IO_PORT_2, (int)IoPort2BitIndex.IPS_ENABLE, bitValue);
             }
         }
 
@@ -623,21 +623,21 @@ namespace Melvorix.Hardware
             }
             set
             {
-                bool success = false;
+                bool bitValue = false;
 
                 switch (value)
                 {
                     case PowerStates.On:
-                        success = true;
+                        bitValue = true;
                         break;
                     case PowerStates.Off:
-                        success = false;
+                        bitValue = false;
                         break;
                     default:
                         throw new InvalidOperationException("Cannot assign value other than ON/OFF");
                 }
 
-                SetIoPortBitValue(IO_PORT_2, (int)IoPort2BitIndex.INVERTER, success);
+                SetIoPortBitValue(IO_PORT_2, (int)IoPort2BitIndex.INVERTER, bitValue);
             }
         }
 
@@ -661,21 +661,21 @@ namespace Melvorix.Hardware
             }
             set
             {
-                bool success = false;
+                bool bitValue = false;
 
                 switch (value)
                 {
                     case PowerStates.On:
-                        success = true;
+                        bitValue = true;
                         break;
                     case PowerStates.Off:
-                        success = false;
+                        bitValue = false;
                         break;
                     default:
                         throw new InvalidOperationException("Cannot assign value other than ON/OFF");
                 }
 
-                SetIoPortBitValue(IO_PORT_2, (int)IoPort2BitIndex.SPK_OVR, success);
+                SetIoPortBitValue(IO_PORT_2, (int)IoPort2BitIndex.SPK_OVR, bitValue);
             }
         }
 
@@ -855,9 +855,7 @@ namespace Melvorix.Hardware
                         // once.
                         if (HardwareControlHelper.GetBit((byte)port, i))
                         {
-                            HardwareButtons btn = HardwareButtons.Unknown;
-                            btn = IdToHardwareButton(i);
-                            buttons.Add(btn);
+                            buttons.Add(IdToHardwareButton(i));
                         }
                     }
 
@@ -867,7 +865,7 @@ namespace Melvorix.Hardware
                     {
                         // Bit 0 of IO_PORT_5 is KEY_POWER. The button is added directly rather
                         // than through IdToHardwareButton.
-                        if (HardwareControlHelper.GetBit((byte)port, 0))
+                        if (HardwareControlHelper.GetBit((byte)port, (int)IoPort5BitIndex.KEY_POWER))
                         {
                             buttons.Add(HardwareButtons.Power);
                         }

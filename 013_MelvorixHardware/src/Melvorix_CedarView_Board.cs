@@ -89,8 +89,8 @@ namespace Melvorix.Hardware
 
             public override bool AnalogPhoneSupported()
             {
-                // This false holds for every board shown deriving from this one, since none of
-                // them overrides it.
+                // This false holds for every board deriving from this one, since none of them
+                // overrides it.
                 return false;  // analog phone removed on Ceder View and above
             }
 
@@ -105,8 +105,7 @@ namespace Melvorix.Hardware
             {
                 get
                 {
-                    // The derived boards shown do not override this, so they also report
-                    // Cedarview.
+                    // The derived boards do not override this, so they also report Cedarview.
                     return Boards.Cedarview;
                 }
             }

@@ -68,7 +68,7 @@ namespace Melvorix.Hardware
             _hwInfoList.Add("Processor:");
             foreach (ManagementObject WmiObject in _objectSearcher.Get())
             {
-                _hwInfoList.Add('\t' + WmiObject.GetPropertyValue("Name").ToString());
+                _hwInfoList.Add(_spacing + WmiObject.GetPropertyValue("Name").ToString());
             }
 
             _queryString = "select * from Win32_PhysicalMemory";
@@ -91,7 +91,7 @@ namespace Melvorix.Hardware
                     memamount = 0;
                 }
 
-                _hwInfoList.Add('\t' + memamount.ToString() + " MB of RAM in " + WmiObject.GetPropertyValue("BankLabel").ToString());
+                _hwInfoList.Add(_spacing + memamount.ToString() + " MB of RAM in " + WmiObject.GetPropertyValue("BankLabel").ToString());
             }
             
             _queryString = "select * from Win32_DisplayControllerConfiguration";
@@ -101,17 +101,17 @@ namespace Melvorix.Hardware
             // Video uses its own searcher with an explicit root\CIMV2 scope. Indexer values are
             // concatenated as objects, so a missing value prints as empty text rather than
             // throwing.
-            ManagementScope _mgmntScope = new ManagementScope(@"root\CIMV2");
-            ObjectQuery _objQuery = new ObjectQuery("select * from Win32_VideoController");
-            ManagementObjectSearcher _objSearch = new ManagementObjectSearcher(_mgmntScope, _objQuery);          
+            ManagementScope videoScope = new ManagementScope(@"root\CIMV2");
+            ObjectQuery videoQuery = new ObjectQuery("select * from Win32_VideoController");
+            ManagementObjectSearcher videoSearcher = new ManagementObjectSearcher(videoScope, videoQuery);          
 
-            foreach (ManagementObject WmiObject in _objSearch.Get())
+            foreach (ManagementObject WmiObject in videoSearcher.Get())
             {
-                _hwInfoList.Add('\t' + "Display Settings: " + WmiObject["CurrentHorizontalResolution"] + " by " + 
+                _hwInfoList.Add(_spacing + "Display Settings: " + WmiObject["CurrentHorizontalResolution"] + " by " + 
                                         WmiObject["CurrentVerticalResolution"] + " pixels, " + WmiObject["CurrentBitsPerPixel"] +
                                         " bit, " + WmiObject["CurrentRefreshRate"] + " Hertz");
 
-                _hwInfoList.Add('\t'.ToString() + WmiObject["Name"] + ", Driver Version: " + WmiObject["DriverVersion"]);
+                _hwInfoList.Add(_spacing.ToString() + WmiObject["Name"] + ", Driver Version: " + WmiObject["DriverVersion"]);
             }  
 
             _queryString = "select * from Win32_SoundDevice";
@@ -120,7 +120,7 @@ namespace Melvorix.Hardware
             _hwInfoList.Add("Audio:");
             foreach (ManagementObject WmiObject in _objectSearcher.Get())
             {
-                _hwInfoList.Add('\t' + WmiObject.GetPropertyValue("Manufacturer").ToString() + " " +
+                _hwInfoList.Add(_spacing + WmiObject.GetPropertyValue("Manufacturer").ToString() + " " +
                     WmiObject.GetPropertyValue("Name").ToString());
             }
 
@@ -148,7 +148,7 @@ namespace Melvorix.Hardware
                     size = 0;
                 }
 
-                _hwInfoList.Add('\t' + WmiObject.GetPropertyValue("Caption").ToString() + ", " + size.ToString() + " MB");
+                _hwInfoList.Add(_spacing + WmiObject.GetPropertyValue("Caption").ToString() + ", " + size.ToString() + " MB");
             }
 
             // The WQL filter drops adapters without a PNP device ID. The loop below also drops IDs
@@ -165,7 +165,7 @@ namespace Melvorix.Hardware
                     // stays null in NetworkAdapters.
                     String value = WmiObject.GetPropertyValue("MACAddress") as String;
 
-                    _hwInfoList.Add('\t' + WmiObject.GetPropertyValue("Name").ToString() + ", MAC Address: " + value);
+                    _hwInfoList.Add(_spacing + WmiObject.GetPropertyValue("Name").ToString() + ", MAC Address: " + value);
 
                     _networkAdaptersList.Add(new NetworkAdapters(WmiObject.GetPropertyValue("Name").ToString(), value));
                 }
@@ -180,7 +180,7 @@ namespace Melvorix.Hardware
             {
                 // CSDVersion is concatenated without ToString, so a null value adds nothing
                 // instead of throwing.
-                _hwInfoList.Add('\t' + WmiObject.GetPropertyValue("Caption").ToString() + ' ' +
+                _hwInfoList.Add(_spacing + WmiObject.GetPropertyValue("Caption").ToString() + ' ' +
                     WmiObject.GetPropertyValue("CSDVersion") + ", Version: " +
                     WmiObject.GetPropertyValue("Version").ToString());
             }
