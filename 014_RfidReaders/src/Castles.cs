@@ -85,14 +85,14 @@ namespace RfidReaders
                             sleep = 250;
 
                         // go through the list of readers and check for a card for each
-                        foreach (string r in allReaders)
+                        foreach (string reader in allReaders)
                         {
                             try
                             {
                                 // connect to the card and get its serial number.
                                 //   if that fails, either there is no card or the card
                                 //   is having issues being recognized
-                                if (rfidCardReader.ConnectToCard(r))
+                                if (rfidCardReader.ConnectToCard(reader))
                                 {
                                     try
                                     {
@@ -104,9 +104,9 @@ namespace RfidReaders
                                         // A connect event fires only when the serial differs from
                                         // the one last recorded for this reader. A card left on
                                         // the reader is reported once, not on every poll.
-                                        if (cardHistory.ContainsKey(r))
+                                        if (cardHistory.ContainsKey(reader))
                                         {
-                                            if (cardHistory[r] != uniqueId)
+                                            if (cardHistory[reader] != uniqueId)
                                                 OnCardConnected(uniqueId);
                                         }
                                         else
@@ -119,18 +119,18 @@ namespace RfidReaders
                                     // History is written after every connect that gave a serial, and
                                     // when reading the serial threw. In that case uniqueId still
                                     // holds the value from the previous read.
-                                    if (cardHistory.ContainsKey(r))
-                                        cardHistory[r] = uniqueId;
+                                    if (cardHistory.ContainsKey(reader))
+                                        cardHistory[reader] = uniqueId;
                                     else
-                                        cardHistory.Add(r, uniqueId);
+                                        cardHistory.Add(reader, uniqueId);
                                 }
                                 else
                                 {
                                     // Previous card is no longer on the reader. Send one disconnect.
-                                    if (cardHistory.ContainsKey(r))
+                                    if (cardHistory.ContainsKey(reader))
                                     {
-                                        OnCardDisconnected(cardHistory[r]);
-                                        cardHistory.Remove(r);
+                                        OnCardDisconnected(cardHistory[reader]);
+                                        cardHistory.Remove(reader);
                                     }
                                 }
                             }
@@ -226,11 +226,9 @@ namespace RfidReaders
                 this.DisconnectFromCard();
                 if (!IsContextEstablished || readerName == "") return false;
 
-                Int32 preferredProtocols = 0;
-
-                preferredProtocols = (Int32)(SCARD_PROTOCOL_T0 | SCARD_PROTOCOL_T1);
+                Int32 preferredProtocols = SCARD_PROTOCOL_T0 | SCARD_PROTOCOL_T1;
                 // Exclusive share mode, accepting T0 or T1 (mask 3).
-                if (CasConnect(phContext, readerName, SCARD_SHARE_EXCLUSIVE, (Int32)preferredProtocols, out _card, out pdwActiveProtocol) == SCARD_S_SUCCESS)
+                if (CasConnect(phContext, readerName, SCARD_SHARE_EXCLUSIVE, preferredProtocols, out _card, out pdwActiveProtocol) == SCARD_S_SUCCESS)
                 {
                     _currentReader = readerName;
                     _connected = true;
@@ -281,20 +279,20 @@ namespace RfidReaders
             public override string GetSerial()
             {
                 Int32 actualLength;
-                byte[] cSN_vector = new byte[20];
+                byte[] serialBuffer = new byte[20];
 
                 // Only readers whose name contains "CASTLES" are read, and the match is
                 // case-sensitive. Others return null.
                 if (!IsContextEstablished || !_connected || IsSupportedContactlessReader(_currentReader) == false) return null;
-                if (CasCLGetSN(_card, cSN_vector, (Int32)cSN_vector.Length, out actualLength) != SCARD_S_SUCCESS) return null;
+                if (CasCLGetSN(_card, serialBuffer, serialBuffer.Length, out actualLength) != SCARD_S_SUCCESS) return null;
 
-                StringBuilder cSN_string = new StringBuilder { };
+                StringBuilder serial = new StringBuilder();
                 // Two hex digits per byte, using only actualLength bytes of the 20-byte buffer.
                 // For example, bytes 04 A1 give "04A1".
                 for (Int32 i = 0; i < actualLength; i++)
-                    cSN_string.Append(cSN_vector[i].ToString("X2"));
+                    serial.Append(serialBuffer[i].ToString("X2"));
 
-                return cSN_string.ToString();
+                return serial.ToString();
             }
 
             private bool IsSupportedContactlessReader(string readerName)
@@ -304,27 +302,27 @@ namespace RfidReaders
             
             public override List<string> ListCardReaders()
             {
-                List<string> rdrs = new List<string>();
+                List<string> readerList = new List<string>();
 
                 // Two-call pattern: the first call with no buffer returns the required length, and
                 // the second fills a buffer of that size.
                 if (this.IsContextEstablished && CasListReaders(phContext, null, null, out pcchReaders) == SCARD_S_SUCCESS)
                 {
-                    byte[] readerList_vector = new byte[pcchReaders];
-                    Int32 result = CasListReaders(phContext, null, readerList_vector, out pcchReaders);
+                    byte[] rawReaders = new byte[pcchReaders];
+                    Int32 result = CasListReaders(phContext, null, rawReaders, out pcchReaders);
                     if (result != SCARD_S_SUCCESS)
                     {
-                        return rdrs;
+                        return readerList;
                     }
 
-                    if (readerList_vector == null || readerList_vector.Length == 0) return rdrs;
+                    if (rawReaders == null || rawReaders.Length == 0) return readerList;
                     System.Text.ASCIIEncoding enc = new System.Text.ASCIIEncoding();
                     // The list is NUL-separated names ending in an extra NUL. RemoveEmptyEntries
                     // drops the terminators, so "A\0B\0\0" yields A and B.
-                    string[] readers = enc.GetString(readerList_vector).Split(new char[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
-                    for (int i = 0; i < readers.Length; i++) rdrs.Add(readers[i]);
+                    string[] readers = enc.GetString(rawReaders).Split(new char[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
+                    for (int i = 0; i < readers.Length; i++) readerList.Add(readers[i]);
                 }
-                return rdrs;
+                return readerList;
             }
 
             /// <summary>
