@@ -132,9 +132,9 @@ namespace DevExpress.Xpf.Map {
         }
 
         WmsService CreateService(XDocument document, string currentServerUri) {
-            WmsService service1 = CapabilityResponseParser.Parse(WpfWmsServiceFactory.Instance, document);
-            service1.ServerUri = currentServerUri;
-            return service1;
+            WmsService parsedService = CapabilityResponseParser.Parse(WpfWmsServiceFactory.Instance, document);
+            parsedService.ServerUri = currentServerUri;
+            return parsedService;
         }
 
         void UnsubscribeRestEvents(WpfRESTClient client)

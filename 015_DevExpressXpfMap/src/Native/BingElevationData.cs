@@ -20,12 +20,12 @@ namespace DevExpress.Xpf.Map.Native {
 		/// by index, so the reply must not hold more elevations than points were requested.
 		/// </summary>
 		protected override RequestResultBase CreateResult(XmlProvidedEventArgs e) {
-			BingElevationServiceInfo location = new BingElevationServiceInfo(e.Xml);
+			BingElevationServiceInfo serviceInfo = new BingElevationServiceInfo(e.Xml);
 			ElevationUserState userState = (ElevationUserState)e.UserState;
-			ElevationInformation[] results = new ElevationInformation[location.Elevations.Length];
+			ElevationInformation[] results = new ElevationInformation[serviceInfo.Elevations.Length];
 			for(int i = 0; i < results.Length; i++) {
 				results[i] = new ElevationInformation() {
-					Elevation = location.Elevations[i],
+					Elevation = serviceInfo.Elevations[i],
 					Location = userState.Points[i]
 				};
 			}
