@@ -1,4 +1,4 @@
-// Stand-in for the DevExpress map types that the map code (015) uses: written from those callers,
+// Stand-in for the DevExpress map types that the map code (DevExpressXpfMap) uses: written from those callers,
 // plain, with only the members they call or override.
 using System;
 using System.Collections.Generic;
