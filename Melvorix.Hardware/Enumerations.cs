@@ -69,7 +69,7 @@ namespace Melvorix.Hardware
     public enum ScannerModels
     {
         /// <summary>
-        /// Optocon MDL2000
+        /// Opticon MDL2000
         /// </summary>
         OpticonMDL2000 = 0,
         /// <summary>
